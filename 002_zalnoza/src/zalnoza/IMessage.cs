@@ -1,0 +1,8 @@
+namespace ZALNOZA
+{
+    public interface IMessage
+    {
+        void LongAlert(string message);
+        void ShortAlert(string message);
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZALNOZA.Services
+{
+    public interface ICloseApplication
+    {
+        void closeApplication();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ZALNOZA.Services
+{
+    public interface INotification
+    {
+        void CreateNotification(string title, string message);
+    }
+}

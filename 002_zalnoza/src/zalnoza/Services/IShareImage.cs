@@ -1,0 +1,7 @@
+namespace ZALNOZA.Services
+{
+    public interface IShareImage
+    {
+        void ShareImage(string path, string text);
+    }
+}
