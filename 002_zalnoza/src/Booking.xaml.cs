@@ -1,4 +1,3 @@
-using ZALNOZA.Models;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using System;

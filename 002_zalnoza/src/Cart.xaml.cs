@@ -9,6 +9,14 @@ namespace ZALNOZA
 {
     public partial class Cart : ContentPage
     {
+        private Label title1, totcnt, totqty, totamt, prdcode, prdname, prd_unit, billno, moq, rate, rt, amt;
+        private Xamarin.Forms.ListView cartView;
+        private Frame nocart;
+        private Button checkout;
+        private ContentView booking, popup;
+        private Xamarin.Forms.Entry qty, remarks;
+        private ActivityIndicator activityIndicator;
+
         private void InitializeComponent()
         {
             Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, true);
@@ -178,11 +186,7 @@ namespace ZALNOZA
             };
             Grid.SetRow(cartView, 1);
             cartView.SetBinding(Xamarin.Forms.ListView.SelectedItemProperty, "SelcetedItem", BindingMode.TwoWay);
-            var templateLoader = new ah();
-            var itemTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
-            templateLoader.parentValues = new object[] { itemTemplate, cartView, pageGrid, rootLayout, this };
-            templateLoader.root = this;
-            cartView.ItemTemplate = itemTemplate;
+            cartView.ItemTemplate = new DataTemplate(CreateCartItemCell);
             pageGrid.Children.Add(cartView);
 
             // Empty cart note

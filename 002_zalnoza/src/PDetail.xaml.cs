@@ -96,6 +96,7 @@ namespace ZALNOZA
                     _product = null;
                 }
             }
+            cview.ItemTemplate = CreateDetailTemplate();
             cview.ItemsSource = _product;
             if (_product == null) return;
 

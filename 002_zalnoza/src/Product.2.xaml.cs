@@ -12,6 +12,8 @@ namespace ZALNOZA
     {
         private sealed partial class ey
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();

@@ -233,7 +233,7 @@ namespace ZALNOZA
             if (isTap) return; isTap = true;
             var prdlist = e.Item as ProductDet;
             App.pKey = prdlist.PRD_CODE;
-            await Navigation.PushAsync(new PDetail(prdlist.PRD_CODE,prdlist.PRD_NAME, cCode, _product, pNew: ""));
+            await Navigation.PushAsync(new PDetail(prdlist.PRD_CODE,prdlist.PRD_NAME, cCode, _product, rType: ""));
             isTap = false;
         }
         async private void Lstrelated_ItemTapped(object sender, ItemTappedEventArgs e)
@@ -263,7 +263,7 @@ namespace ZALNOZA
             IList<ProductDet> prd1 = prd.Where(c => c.HeadType == details.SEARCHORD).ToList().ElementAt(0).detail;
 
             if (isTap) return; isTap = true;
-            await Navigation.PushAsync(new PDetail(details.PRD_CODE, details.PRD_NAME, cCode, prd1, pNew: (details.SEARCHORD == 1 ? "N" : "")));
+            await Navigation.PushAsync(new PDetail(details.PRD_CODE, details.PRD_NAME, cCode, prd1, rType: (details.SEARCHORD == 1 ? "N" : "")));
             isTap = false;
         }
         async void Cart_Clicked(object sender, EventArgs e)

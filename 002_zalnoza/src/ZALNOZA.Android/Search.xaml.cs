@@ -16,6 +16,8 @@ namespace ZALNOZA
 		public Search ()
 		{
 			InitializeComponent ();
+			lstProduct.GroupHeaderTemplate = HeadingTemplate ();
+			lstProduct.ItemTemplate = new DataTemplate (new ResultCellTemplate ().LoadDataTemplate);
 		}
 
 		protected override void OnAppearing()

@@ -7,11 +7,6 @@ namespace ZALNOZA
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PDetail : ContentPage
     {
-        public PDetail()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateDetailTemplate()
         {
             return new DataTemplate(() =>

@@ -31,6 +31,7 @@ namespace ZALNOZA
         public DispatchDetail(string rVchKey,string rCaption)
         {
             InitializeComponent();
+            lstDisp.ItemTemplate = new DataTemplate(LoadDataTemplate);
             Title = rCaption;
             title1.Text = rCaption;
             cVchKey = rVchKey;
@@ -54,7 +55,7 @@ namespace ZALNOZA
                 HttpClient _client;
                 _client = new HttpClient();
                 string urlAuthorized = "unid=" + App.pDeviceId;
-                List<Dictionary<string, object>> _customer = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(await _client.GetStringAsync(new Uri(App.pServer + "getCart.aspx?" + urlAuthorized)));
+                List<Dictionary<string, object>> _customer = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(await _client.GetStringAsync(new Uri(App.pUrl + "getCart.aspx?" + urlAuthorized)));
 
                 Int16 vCartItems = Int16.Parse(_customer[0]["CNT"].ToString());
                 if (vCartItems != 0)
@@ -82,7 +83,7 @@ namespace ZALNOZA
                 urlAuthorized = urlAuthorized + "&option=detail";
                 urlAuthorized = urlAuthorized + "&vchkey=" + cVchKey;
 
-                List<DispDet> _dispatch = JsonConvert.DeserializeObject<List<DispDet>>(await _HttpClient.GetStringAsync(new Uri(App.pServer + "getDisptachDet.aspx?" + urlAuthorized)));
+                List<DispDet> _dispatch = JsonConvert.DeserializeObject<List<DispDet>>(await _HttpClient.GetStringAsync(new Uri(App.pUrl + "getDisptachDet.aspx?" + urlAuthorized)));
                 this._dispatch = _dispatch;
                 lstDisp.ItemsSource = _dispatch;
 
@@ -222,7 +223,7 @@ namespace ZALNOZA
                 HttpClient _client;
                 _client = new HttpClient();
                 string _url = "unid=" + App.pDeviceId;
-                List<Dictionary<string, object>> _customer = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(await _client.GetStringAsync(new Uri(App.pServer + "/getUser.aspx?" + _url)));
+                List<Dictionary<string, object>> _customer = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(await _client.GetStringAsync(new Uri(App.pUrl + "/getUser.aspx?" + _url)));
                 emailid.Text = _customer[0]["EMAIL"].ToString();
                 emailid.IsEnabled = false;
                 txtRemarks.Text = "";
@@ -254,7 +255,7 @@ namespace ZALNOZA
                     _client = new HttpClient();
                     string _url = "unid=" + App.pDeviceId + "&prd_code=" + cartdet.PRD_CODE;
 
-                    List<Dictionary<string, object>> _msg = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(await _client.GetStringAsync(new Uri(App.pServer + "/chkProduct.aspx?" + _url)));
+                    List<Dictionary<string, object>> _msg = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(await _client.GetStringAsync(new Uri(App.pUrl + "/chkProduct.aspx?" + _url)));
                     Byte retflag = Byte.Parse(_msg[0]["status"].ToString());
 
                     if (retflag == 1)
@@ -345,7 +346,7 @@ namespace ZALNOZA
                         urlAuthorized = urlAuthorized + "&qty=" + qty.Text;
                         urlAuthorized = urlAuthorized + "&remarks=" + Uri.EscapeDataString(remarks.Text ?? "");
 
-                        List<Dictionary<string, object>> _msg = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(await _HttpClient.GetStringAsync(new Uri(App.pServer + "/Rebook.aspx?" + urlAuthorized)));
+                        List<Dictionary<string, object>> _msg = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(await _HttpClient.GetStringAsync(new Uri(App.pUrl + "/Rebook.aspx?" + urlAuthorized)));
                         Byte retflag = Byte.Parse(_msg[0]["result"].ToString());
                         switch (retflag)
                         {

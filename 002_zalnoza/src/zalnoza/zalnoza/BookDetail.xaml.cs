@@ -1,6 +1,5 @@
 using System;
 using System.Net.Http;
-using ZALNOZA.models;
 using FFImageLoading.Cache;
 using FFImageLoading.Forms;
 using Plugin.Connectivity;
@@ -13,72 +12,6 @@ namespace ZALNOZA
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BookDetail : ContentPage
     {
-        public CustomerData _obj;
-        public BookDetail(CustomerData obj)
-        {
-            InitializeComponent();
-            _obj = obj;
-            btnconfim.IsVisible = false;
-            btncancel.IsVisible = false;
-
-            if(obj.STATUS=="2" || obj.STATUS == "3" || obj.STATUS == "4" || obj.STATUS == "5" || obj.STATUS == "6" || obj.STATUS == "7" || obj.STATUS == "8" || obj.STATUS == "9" || obj.STATUS == "10")
-            {
-                btnconfim.IsVisible = false;
-                btncancel.IsVisible = false;
-            }
-            else
-            {
-                if (obj.REFNO == "00000")
-                {
-                    btnconfim.IsVisible = true;
-                    btncancel.IsVisible = true;
-                }
-                else
-                {
-                    btnconfim.IsVisible = false;
-                    btncancel.IsVisible = false;
-                }
-            }
-
-            
-
-            if (obj.REFNO == "00000")
-            {
-                lblno.Text = "-";
-
-            }
-            else
-            {
-                lblno.Text = obj.REFNO;
-            }
-
-            if (obj.REFNO2 == "00000")
-            {
-                lblno2.Text = "-";
-
-            }
-            else
-            {
-                lblno2.Text = obj.REFNO2;
-            }
-
-            if (obj.REFNO3 == "00000")
-            {
-                lblno3.Text = "-";
-
-            }
-            else
-            {
-                lblno3.Text = obj.REFNO3;
-            }
-
-            
-
-            BindingContext = this;
-
-
-        }
-
         private object FindResource(string key)
         {
             if (Resources != null && Resources.TryGetValue(key, out object value))
@@ -266,112 +199,6 @@ namespace ZALNOZA
         private void listview_download_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
 
-        }
-
-
-
-        async void BtnDownload_Clicked(object sender, EventArgs e)
-        {
-            if (CrossConnectivity.Current.IsConnected)
-            {
-
-                try
-                {
-                    await Navigation.PushAsync(new WebviewReport(_obj.STDREFNO.Trim()));
-                }
-                catch (Exception)
-                {
-                }
-
-            }
-            else
-            {
-                await Application.Current.MainPage.DisplayAlert("", "Check Your Internet Connection", "OK");
-            }
-        }
-
-       async private void btnconfim_Clicked(object sender, EventArgs e)
-        {
-           var  confirm = await DisplayAlert(null, "Are you sure to order ?", "OK", "No");
-            if (confirm == true)
-            {
-                if (CrossConnectivity.Current.IsConnected)
-                {
-                    try
-                    {
-                        var uri = new Uri(string.Format(Constants.ORDER_CONFIRM, _obj.STDREFNO.Trim()));
-                        HttpClient client = new HttpClient();
-
-                        var response = await client.PostAsync(uri, null);
-                        if (response.IsSuccessStatusCode)
-                        {
-                            await DisplayAlert("", "Order status Paid off ", "OK");
-                            await Navigation.PopAsync();
-
-                        }
-                        else
-                        {
-                            await DisplayAlert("", "Order status Paid off ", "OK");
-
-                        }
-
-                    }
-                    catch (Exception ex)
-                    {
-
-                        await Application.Current.MainPage.DisplayAlert("", ex.Message, "OK");
-
-                    }
-
-                }
-                else
-                {
-                    await Application.Current.MainPage.DisplayAlert("", "Check Your Internet Connection", "OK");
-                }
-            }
-            
-        }
-
-        async private void btncancel_Clicked(object sender, EventArgs e)
-        {
-
-            var confirm = await DisplayAlert(null, "Are you sure to Cancel order ?", "OK", "No");
-            if (confirm == true)
-            {
-                if (CrossConnectivity.Current.IsConnected)
-                {
-                    try
-                    {
-                        var uri = new Uri(string.Format(Constants.ORDER_CONFIRM, _obj.STDREFNO.Trim()));
-                        HttpClient client = new HttpClient();
-
-                        var response = await client.PostAsync(uri, null);
-                        if (response.IsSuccessStatusCode)
-                        {
-                            await DisplayAlert("", "Order status Cancel ", "OK");
-                            await Navigation.PopAsync();
-
-                        }
-                        else
-                        {
-                            await DisplayAlert("", "Order status Cancel !!!!", "OK");
-
-                        }
-
-                    }
-                    catch (Exception ex)
-                    {
-
-                        await Application.Current.MainPage.DisplayAlert("", ex.Message, "OK");
-
-                    }
-
-                }
-                else
-                {
-                    await Application.Current.MainPage.DisplayAlert("", "Check Your Internet Connection", "OK");
-                }
-            }
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using FFImageLoading.Forms;
-using Xamarin.Critters.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -11,12 +10,6 @@ namespace ZALNOZA
     public partial class DispatchDetail : ContentPage
     {
         static bool doClean = false;
-        static List<CommonClass.dispatchOrder> lstDispatch = new List<CommonClass.dispatchOrder>();
-        
-        public DispatchDetail()
-        {
-            InitializeComponent();
-        }
 
         private object GetResource(string key)
         {

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using FFImageLoading.Forms;
 using ImageCircle.Forms.Plugin.Abstractions;
-using ZALNOZA.APIHelper;
-using ZALNOZA.Model;
 using Plugin.Connectivity;
 using Plugin.DeviceInfo;
 using Plugin.Media;
@@ -28,11 +26,6 @@ namespace ZALNOZA
         private ListView lstrelated;
         private ContentView popup;
         private ActivityIndicator activityIndicator;
-
-        public Product()
-        {
-            InitializeComponent();
-        }
 
         private void InitializeComponent()
         {
@@ -184,7 +177,7 @@ namespace ZALNOZA
                 VerticalOptions = LayoutOptions.FillAndExpand
             };
             lstProduct.ItemTapped += LstProduct_ItemTapped;
-            lstProduct.ItemTemplate = new DataTemplate(new ProductItemTemplate { root = this }.LoadDataTemplate);
+            lstProduct.ItemTemplate = new CustomDataTemplate().LoadDataTemplate();
             main.Children.Add(lstProduct);
 
             lstrelated = new ListView(ListViewCachingStrategy.RecycleElement)
@@ -200,8 +193,8 @@ namespace ZALNOZA
                 IsGroupingEnabled = true
             };
             lstrelated.ItemTapped += Lstrelated_ItemTapped;
-            lstrelated.GroupHeaderTemplate = new DataTemplate(new RelatedGroupHeaderTemplate { root = this }.LoadDataTemplate);
-            lstrelated.ItemTemplate = new DataTemplate(new RelatedItemTemplate { root = this }.LoadDataTemplate);
+            lstrelated.GroupHeaderTemplate = new DataTemplate(CreateHeadingCell);
+            lstrelated.ItemTemplate = new DataTemplate(new ey { parentValues = new object[] { this } }.LoadDataTemplate);
             main.Children.Add(lstrelated);
 
             rootLayout.Children.Add(main);
@@ -229,217 +222,6 @@ namespace ZALNOZA
             Content = rootLayout;
         }
 
-        async void Back_Tapped(object sender, EventArgs e)
-        {
-            IsBusy(true);
-            await Navigation.PopAsync();
-        }
-        async void Home_Clicked(object sender, EventArgs e)
-        {
-            await Navigation.PushAsync(new DashboardPage());
-        }
-        public async void GetAllProducts(bool boolisbusy)
-        {
-            if (CrossConnectivity.Current.IsConnected == true)
-            {
-                if (String.IsNullOrEmpty(searchitem.Text))
-                    searchitem.Text = "";
-                if (searchitem.Text == "")
-                {
-                    IsBusy(boolisbusy);
-                }
-                string URL = url.APIUrl + "newapi/productapp/product/?sub_category_id=null&search=" + Uri.EscapeDataString(searchitem.Text) + "";
-                UserGetAPI(URL, null, searchitem.Text);
-            }
-            else
-            {
-                await DisplayAlert("Alert", "Please check your internet connection", "OK");
-            }
-        }
-        public async void UserGetAPI(string uRL, string foodPic, string searchitem)
-        {
-            ServiceModel servicemodel = new ServiceModel();
-            servicemodel.URL = uRL;
-            if (CrossConnectivity.Current.IsConnected == true)
-            {
-                IsBusy(true);
-                APIHelper.APIHelper apiHelper = new APIHelper.APIHelper();
-                RootProduct obj = new RootProduct();
-                try
-                {
-                    obj = await apiHelper.GetAllProducts(servicemodel);
-                    if (obj != null)
-                    {
-                        if (obj.status == true)
-                        {
-                            IsBusy(false);
-                            lstProduct.ItemsSource = obj.Data;
-                            if (obj.Data.Count() == 0)
-                            {
-                                nodata.IsVisible = true;
-                                lstProduct.IsVisible = false;
-                            }
-                            else
-                            {
-                                nodata.IsVisible = false;
-                                lstProduct.IsVisible = true;
-                            }
-                        }
-                        else
-                        {
-                            IsBusy(false);
-                            await DisplayAlert("Alert!", "Please try again", "ok");
-                        }
-                    }
-                    else
-                    {
-                        nodata.IsVisible = true;
-                        IsBusy(false);
-                    }
-                }
-
-                catch (Exception ex)
-                {
-                    lstProduct.IsVisible = false;
-                    IsBusy(false);
-                    await DisplayAlert("Alert!", ex.Message, "ok");
-                    throw;
-                }
-
-            }
-            else
-            {
-                await DisplayAlert("Alert", "Please check your internet connection", "OK");
-            }
-        }
-
-        private void LstProduct_ItemTapped(object sender, ItemTappedEventArgs e)
-        {
-            if (e.Item != null)
-            {
-                (sender as ListView).SelectedItem = null;
-            }
-        }
-
-        async void Cart_Clicked(object sender, EventArgs e)
-        {
-            if (CrossConnectivity.Current.IsConnected == true)
-            {
-                 RootCartproductlist products = new RootCartproductlist();
-
-                var t = 0;
-                for (int i = 0; i < ProductList.ProductBuy.Count(); i++)
-                {
-                    if (ProductList.ProductBuy[i].Quantity != "0")
-                    {
-                        ProductBuy product = new ProductBuy()
-                        {
-                            Id = ProductList.ProductBuy[i].Id,
-                            Title = ProductList.ProductBuy[i].Title,
-                            Price = ProductList.ProductBuy[i].Price,
-                            Quantity = ProductList.ProductBuy[i].Quantity,
-                            MealSize = ProductList.ProductBuy[i].MealSize,
-                            SizePrice = ProductList.ProductBuy[i].SizePrice,
-                            TotalPrice = ProductList.ProductBuy[i].TotalPrice,
-                            Style = ProductList.ProductBuy[i].Style,
-                            ItemId = ProductList.ProductBuy[i].ItemId,
-                            ItemName = ProductList.ProductBuy[i].ItemName,
-                            ShortName = ProductList.ProductBuy[i].ShortName,
-                            category_id=ProductList.ProductBuy[i].category_id,
-                            Price_Role = ProductList.ProductBuy[i].Price_Role,
-                            Food_Title = ProductList.ProductBuy[i].Food_Title,
-                            Size_Prices = ProductList.ProductBuy[i].Size_Prices,
-                            brandId = ProductList.ProductBuy[i].brandId,
-                            AddOns = ProductList.ProductBuy[i].AddOns,
-                            Extras=ProductList.ProductBuy[i].Extras,
-                            AverageRating = ProductList.ProductBuy[i].AverageRating,
-                            CValue = ProductList.ProductBuy[i].CValue,
-                            FileLocation = ProductList.ProductBuy[i].FileLocation,
-                            AddOnNames = ProductList.ProductBuy[i].AddOnNames,
-                            ExtraNames = ProductList.ProductBuy[i].ExtraNames,
-                            ExtraTotal = ProductList.ProductBuy[i].ExtraTotal,
-                            AddOnTotal = ProductList.ProductBuy[i].AddOnTotal,
-                            category_sub_id=ProductList.ProductBuy[i].category_sub_id,
-                            FilePath= ProductList.ProductBuy[i].FilePath
-                        };
-                        if (product.AddOns != null)
-                        {
-                            for (int j = 0; j < product.AddOns.Count; j++)
-                            {
-                                product.AddOns[j].IsPaid = true;
-                            }
-                        }
-                        if (product.Extras != null)
-                        {
-                            for (int j = 0; j < product.Extras.Count; j++)
-                            {
-                                product.Extras[j].IsPaid = true;
-                            }
-                        }
-                        products.Carts.Add(product);
-                    }
-                }
-                if (products.Carts.Count() == 0)
-                {
-                    t = 1;
-                }
-                if (t == 0)
-                {
-                    await Navigation.PushAsync(new Cart(products));
-                }
-                else
-                {
-                    await DisplayAlert("Alert", "Please Add Quantity to List", "OK");
-                }
-            }
-            else
-            {
-                await DisplayAlert("Alert", "Please check your internet connection", "OK");
-            }
-        }
-        private async void SearchBar_TextChanged(object sender, TextChangedEventArgs h)
-        {
-            if (CrossConnectivity.Current.IsConnected == true)
-            {
-                try
-                {
-                    if (searchitem.Text != "")
-                    {
-                        RootProduct merchants = new RootProduct();
-                        try
-                        {
-                            lstProduct.ItemsSource = merchants.Data;
-                        }
-                        catch (Exception ex)
-                        {
-
-                            await DisplayAlert("Alert!", ex.Message, "ok");
-                            throw;
-                        }
-                    }
-                    else
-                    {
-                        GetAllProducts(true);
-                    }
-                }
-                catch (Exception EX)
-                {
-
-                    await DisplayAlert("Alert", EX.Message, "OK");
-                }
-            }
-            else
-            {
-                await DisplayAlert("Alert", "Please check your internet connection", "OK");
-            }
-        }
-        async void Lstrelated_ItemTapped(object sender, ItemTappedEventArgs e)
-        {
-            if (e.Item != null)
-            {
-                (sender as ListView).SelectedItem = null;
-            }
-        }
         public void IsBusy(bool status)
         {
             lstProduct.IsEnabled = !status;

@@ -6,6 +6,12 @@ namespace ZALNOZA
 {
     public partial class BookDetail : ContentPage
     {
+        private Label title1, cart, billno, prdname, prdcode, qty, rate, amt, remarks, status, comment;
+        private Frame fcart, nocart;
+        private ListView lstBook;
+        private ContentView popup, bookdetails;
+        private ActivityIndicator activityIndicator;
+
         private void InitializeComponent()
         {
             object Resource(string key) => Application.Current.Resources[key];
@@ -147,7 +153,7 @@ namespace ZALNOZA
                 SeparatorVisibility = SeparatorVisibility.None
             };
             lstBook.ItemTapped += LstBook_ItemTapped;
-            lstBook.ItemTemplate = new DataTemplate(LoadBookItemTemplate);
+            lstBook.ItemTemplate = new DataTemplate(CreateItemCell);
             mainStack.Children.Add(lstBook);
 
             nocart = new Frame

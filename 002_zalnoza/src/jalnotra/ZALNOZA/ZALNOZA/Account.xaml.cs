@@ -71,6 +71,7 @@ namespace ZALNOZA
             {
                 placetable.Add(new Tables { CCODE = 3, NAME = "Outstanding" });
             }
+            placetable.Add(new Tables { CCODE = 5, NAME = "Ledger" });
 
             lstMenu.ItemsSource = placetable;
         }
@@ -118,6 +119,11 @@ namespace ZALNOZA
                     case 4:
                         {
                             await Navigation.PushModalAsync(new NavigationPage(new Booking("C")), false);
+                            break;
+                        }
+                    case 5:
+                        {
+                            await Navigation.PushModalAsync(new NavigationPage(new Ledger()), false);
                             break;
                         }
                 }

@@ -6,11 +6,6 @@ namespace ZALNOZA
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class Product : ContentPage
 	{
-		public Product()
-		{
-			InitializeComponent();
-		}
-
 		private ViewCell CreateHeadingCell()
 		{
 			var heading = new Label
