@@ -10,12 +10,9 @@ namespace ZALNOZA
 
         public PinchAndPanContainer()
         {
-            foreach (var direction in new[] { SwipeDirection.Left, SwipeDirection.Right })
-            {
-                var swipe = new SwipeGestureRecognizer { Direction = direction };
-                swipe.Swiped += (sender, e) => Swipe?.Invoke(this, e);
-                GestureRecognizers.Add(swipe);
-            }
+            var swipe = new SwipeGestureRecognizer { Direction = SwipeDirection.Left | SwipeDirection.Right };
+            swipe.Swiped += (sender, e) => Swipe?.Invoke(this, e);
+            GestureRecognizers.Add(swipe);
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Forms.Xaml: the public face of XAML loading (attributes, the parse error, LoadFromXaml).
 using System;
+using System.Runtime.CompilerServices;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -11,7 +12,7 @@ namespace Xamarin.Forms.Xaml
         Compile = 2
     }
 
-    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class)]
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, AllowMultiple = true)]
     public sealed class XamlCompilationAttribute : Attribute
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions)
@@ -20,6 +21,22 @@ namespace Xamarin.Forms.Xaml
         }
 
         public XamlCompilationOptions XamlCompilationOptions { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class XamlFilePathAttribute : Attribute
+    {
+        public XamlFilePathAttribute([CallerFilePath] string filePath = "")
+        {
+            FilePath = filePath;
+        }
+
+        public string FilePath { get; }
+    }
+
+    public interface IMarkupExtension
+    {
+        object ProvideValue(IServiceProvider serviceProvider);
     }
 
     public class XamlParseException : Exception

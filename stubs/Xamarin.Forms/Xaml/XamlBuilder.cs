@@ -17,12 +17,14 @@ namespace Xamarin.Forms.Xaml
         const string Forms = "http://xamarin.com/schemas/2014/forms";
         const string X = "http://schemas.microsoft.com/winfx/2009/xaml";
         const string Mc = "http://schemas.openxmlformats.org/markup-compatibility/2006";
-        static readonly string[] Platforms = { "Android", "iOS", "UWP", "macOS", "GTK", "Tizen", "WPF", "Default" };
+        static readonly string[] Platforms = { "Android", "iOS" };
 
         readonly object root;
         readonly string file;
         readonly List<object> stack;       // the objects being built, outermost first (resource lookup)
         readonly List<INameScope> scopes;  // name scopes, innermost last (x:Name, x:Reference)
+        readonly List<Action> pending = new List<Action>();  // attributes naming an element further on (x:Reference)
+        bool finishing;
 
         XamlBuilder(object root, string file, List<object> stack, List<INameScope> scopes)
         {
@@ -45,6 +47,7 @@ namespace Xamarin.Forms.Xaml
                     NameScope.SetNameScope(bindable, scope = new NameScope());
                 b.scopes.Add(scope);
                 b.Fill(root, e, new HashSet<string>());
+                b.Finish();
             }
             catch (Exception ex)
             {
@@ -199,16 +202,7 @@ namespace Xamarin.Forms.Xaml
                     throw Error(at, "a resource needs an x:Key");
                 return;
             }
-            if (collection is IList list)
-            {
-                list.Add(value);
-                return;
-            }
-            var add = collection.GetType().GetInterfaces().Concat(new[] { collection.GetType() }).SelectMany(t => t.GetMethods())
-                .FirstOrDefault(m => m.Name == "Add" && m.GetParameters().Length == 1 && m.GetParameters()[0].ParameterType.IsInstanceOfType(value));
-            if (add == null)
-                throw Error(at, $"{value?.GetType().Name} cannot be added to {collection.GetType().Name}");
-            add.Invoke(collection, new[] { value });
+            ((IList)collection).Add(value);
         }
 
         void SetAttribute(object obj, XAttribute a)
@@ -222,6 +216,16 @@ namespace Xamarin.Forms.Xaml
                 var owner = dot < 0 ? obj.GetType()
                     : ResolveType(a.Name.Namespace == XNamespace.None ? a.Parent.GetDefaultNamespace().NamespaceName : a.Name.NamespaceName, local.Substring(0, dot), a.Parent);
                 Set(obj, owner, local.Substring(dot + 1), Value(a), a.Parent);
+            }
+            catch (UnresolvedReference) when (!finishing)
+            {
+                var saved = stack.ToList();
+                pending.Add(() =>
+                {
+                    stack.Clear();
+                    stack.AddRange(saved);
+                    SetAttribute(obj, a);
+                });
             }
             catch (Exception ex)
             {
@@ -336,7 +340,9 @@ namespace Xamarin.Forms.Xaml
             Func<object> create = () =>
             {
                 var scope = new NameScope();
-                var o = new XamlBuilder(root, file, outer.ToList(), outerScopes.Concat(new[] { scope }).ToList()).Build(content[0]);
+                var b = new XamlBuilder(root, file, outer.ToList(), outerScopes.Concat(new[] { scope }).ToList());
+                var o = b.Build(content[0]);
+                b.Finish();
                 if (o is BindableObject bindable)
                     NameScope.SetNameScope(bindable, scope);
                 return o;
@@ -348,17 +354,15 @@ namespace Xamarin.Forms.Xaml
         // <OnPlatform x:TypeArguments="T" Android="..." /> or with <On Platform="Android" Value="..." /> children: the value for this platform.
         object OnPlatform(XElement e)
         {
-            var type = TypeArguments(e)[0];
+            var type = ResolveName((string)e.Attribute(XName.Get("TypeArguments", X)) ?? throw Error(e, "OnPlatform needs x:TypeArguments"), e);
             var platform = Device.RuntimePlatform;
-            XAttribute chosen = null, fallback = null;
+            XAttribute chosen = null;
             foreach (var a in e.Attributes().Where(a => !a.IsNamespaceDeclaration && a.Name.Namespace != X))
             {
                 if (a.Name.Namespace != XNamespace.None || !Platforms.Contains(a.Name.LocalName))
                     throw Error(a, $"OnPlatform has no {a.Name.LocalName}");
                 if (a.Name.LocalName == platform)
                     chosen = a;
-                else if (a.Name.LocalName == "Default")
-                    fallback = a;
             }
             foreach (var on in e.Elements())
             {
@@ -367,8 +371,7 @@ namespace Xamarin.Forms.Xaml
                 if (on.Attribute("Platform").Value.Split(',').Any(p => p.Trim() == platform))
                     chosen = on.Attribute("Value");
             }
-            var at = chosen ?? fallback;
-            return ConvertTo(at == null ? null : Value(at), type, null, e);
+            return ConvertTo(chosen == null ? null : Value(chosen), type, null, e);
         }
 
         // An attribute's value: a markup extension's result or the text.
@@ -485,25 +488,13 @@ namespace Xamarin.Forms.Xaml
                 case "x:Reference":
                     var refName = (string)Arg("Name", true);
                     result = Enumerable.Range(0, scopes.Count).Select(n => scopes[scopes.Count - 1 - n].FindByName(refName)).FirstOrDefault(o => o != null)
-                        ?? throw Error(at, $"x:Reference: no element named {refName}");
-                    break;
-                case "x:Static":
-                    var member = (string)Arg("Member", true) ?? "";
-                    var dot = member.LastIndexOf('.');
-                    var type = ResolveName(member.Substring(0, Math.Max(dot, 0)), at);
-                    var flags = BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy;
-                    var f = type.GetField(member.Substring(dot + 1), flags);
-                    var p = type.GetProperty(member.Substring(dot + 1), flags);
-                    result = f != null ? f.GetValue(null) : p != null ? p.GetValue(null) : throw Error(at, $"x:Static: no static member {member}");
-                    break;
-                case "x:Null":
-                    result = null;
+                        ?? throw new UnresolvedReference($"x:Reference: no element named {refName}", file, ((IXmlLineInfo)at).LineNumber);
                     break;
                 case "OnPlatform":
                     var unknown = named.Keys.FirstOrDefault(k => !Platforms.Contains(k));
                     if (unknown != null || positional.Count > 0)
                         throw Error(at, $"OnPlatform takes only platform names, not '{unknown ?? positional[0]}'");
-                    result = Arg(Device.RuntimePlatform) ?? Arg("Default");
+                    result = Arg(Device.RuntimePlatform);
                     named.Clear();
                     break;
                 default:
@@ -528,20 +519,7 @@ namespace Xamarin.Forms.Xaml
             throw Error(at, $"StaticResource not found for key {key}");
         }
 
-        Type TypeOf(XElement e)
-        {
-            var args = e.Attribute(XName.Get("TypeArguments", X));
-            if (args == null)
-                return ResolveType(e.Name.NamespaceName, e.Name.LocalName, e);
-            var types = TypeArguments(e);
-            return ResolveType(e.Name.NamespaceName, e.Name.LocalName + "`" + types.Length, e).MakeGenericType(types);
-        }
-
-        Type[] TypeArguments(XElement e)
-        {
-            var args = (string)e.Attribute(XName.Get("TypeArguments", X)) ?? throw Error(e, $"<{e.Name.LocalName}> needs x:TypeArguments");
-            return args.Split(',').Select(a => ResolveName(a.Trim(), e)).ToArray();
-        }
+        Type TypeOf(XElement e) => ResolveType(e.Name.NamespaceName, e.Name.LocalName, e);
 
         // "prefix:Name" or "Name" (default xmlns) as written in an attribute of the element.
         Type ResolveName(string s, XElement at)
@@ -600,9 +578,7 @@ namespace Xamarin.Forms.Xaml
             return null;
         }
 
-        static bool IsCollection(object o) =>
-            o is IList || o is ResourceDictionary ||
-            o != null && o.GetType().GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICollection<>));
+        static bool IsCollection(object o) => o is IList || o is ResourceDictionary;
 
         static string Text(XElement e)
         {
@@ -622,6 +598,20 @@ namespace Xamarin.Forms.Xaml
                     return true;
             }
             return false;
+        }
+
+        void Finish()
+        {
+            finishing = true;
+            foreach (var set in pending)
+                set();
+        }
+
+        sealed class UnresolvedReference : XamlParseException
+        {
+            public UnresolvedReference(string message, string file, int line) : base(message, file, line)
+            {
+            }
         }
 
         XamlParseException Error(XObject at, string message) =>

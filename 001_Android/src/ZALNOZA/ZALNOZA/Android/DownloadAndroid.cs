@@ -27,7 +27,7 @@ namespace ZALNOZA.Droid
             {
                 path = null;
             }
-            OnFileDownloaded?.Invoke(this, new DownloadEventArgs(path != null) { ImagePath = path });
+            OnFileDownloaded?.Invoke(this, new DownloadEventArgs(path != null, path));
         }
 
         public void DownloadImageSource(string uri, string foldername, ImageSource image) => DownloadImage(uri, foldername);

@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace ZALNOZA
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class Dashboard : TabbedPage
+    public partial class Dashboard : Xamarin.Forms.TabbedPage
     {
         public Dashboard()
         {

@@ -41,8 +41,8 @@ namespace ZALNOZA {
                     HorizontalOptions = LayoutOptions.Start,
                     VerticalOptions = LayoutOptions.Center,
                     DownsampleToViewSize = true,
-                    LoadingPlaceholder = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("loading.png"),
-                    ErrorPlaceholder = (ImageSource)new ImageSourceConverter().ConvertFromInvariantString("noimg.png"),
+                    LoadingPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("loading.png"),
+                    ErrorPlaceholder = (ImageSource)new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("noimg.png"),
                     BitmapOptimizations = false,
                     CacheDuration = TimeSpan.FromDays(500)
                 };

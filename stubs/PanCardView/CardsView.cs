@@ -1,0 +1,159 @@
+// Stand-in for CardsView (PanCardView): the cards and carousel views, their controls and event arguments.
+using System.Collections;
+using System.Linq;
+using PanCardView.EventArgs;
+using Xamarin.Forms;
+
+namespace PanCardView
+{
+    public delegate void CardsViewItemSwipedHandler(CardsView view, ItemSwipedEventArgs args);
+    public delegate void CardsViewItemAppearingHandler(CardsView view, ItemAppearingEventArgs args);
+    public delegate void CardsViewUserInteractedHandler(CardsView view, UserInteractedEventArgs args);
+
+    // Shows the selected item built from ItemTemplate (with the item as BindingContext) under a "‹ i/n ›" line;
+    // a finger swiping left moves to the next item, right to the previous one.
+    public class CardsView : AbsoluteLayout
+    {
+        readonly Label position = new Label();
+        View current;
+
+        static void Show(BindableObject b, object o, object n) => ((CardsView)b).Show();
+
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(CardsView), propertyChanged: Show);
+        public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(CardsView), propertyChanged: Show);
+        public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(CardsView), 0, BindingMode.TwoWay, propertyChanged: Show);
+        public static readonly BindableProperty IsCyclicalProperty = BindableProperty.Create(nameof(IsCyclical), typeof(bool), typeof(CardsView), false);
+        public static readonly BindableProperty IsPanInteractionEnabledProperty = BindableProperty.Create(nameof(IsPanInteractionEnabled), typeof(bool), typeof(CardsView), true);
+        public static readonly BindableProperty IsPanSwipeEnabledProperty = BindableProperty.Create(nameof(IsPanSwipeEnabled), typeof(bool), typeof(CardsView), true);
+
+        public CardsView()
+        {
+            Children.Add(position);
+            var swipe = new SwipeGestureRecognizer { Direction = SwipeDirection.Left | SwipeDirection.Right };
+            swipe.Swiped += (s, e) => Swipe(e.Direction == SwipeDirection.Left);
+            GestureRecognizers.Add(swipe);
+        }
+
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
+        public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
+        public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
+        public bool IsCyclical { get => (bool)GetValue(IsCyclicalProperty); set => SetValue(IsCyclicalProperty, value); }
+        public bool IsPanInteractionEnabled { get => (bool)GetValue(IsPanInteractionEnabledProperty); set => SetValue(IsPanInteractionEnabledProperty, value); }
+        public bool IsPanSwipeEnabled { get => (bool)GetValue(IsPanSwipeEnabledProperty); set => SetValue(IsPanSwipeEnabledProperty, value); }
+        public int ItemsCount => ItemsSource?.Cast<object>().Count() ?? 0;
+        public object SelectedItem => SelectedIndex >= 0 && SelectedIndex < ItemsCount ? ItemsSource.Cast<object>().ElementAt(SelectedIndex) : null;
+
+        public event CardsViewItemSwipedHandler ItemSwiped;
+        public event CardsViewItemAppearingHandler ItemAppearing;
+        public event CardsViewUserInteractedHandler UserInteracted;
+
+        void Show()
+        {
+            if (current != null)
+                Children.Remove(current);
+            current = null;
+            var item = SelectedItem;
+            position.Text = ItemsCount == 0 ? "‹ no items ›" : $"‹ {SelectedIndex + 1}/{ItemsCount} ›";
+            if (item == null)
+                return;
+            var content = ItemTemplate?.CreateContent();
+            current = (content as ViewCell)?.View ?? content as View;
+            if (current != null)
+            {
+                current.BindingContext = item;
+                Children.Insert(1, current);
+            }
+            ItemAppearing?.Invoke(this, new ItemAppearingEventArgs(SelectedIndex, item));
+        }
+
+        void Swipe(bool left)
+        {
+            var count = ItemsCount;
+            var index = SelectedIndex + (left ? 1 : -1);
+            if (IsCyclical && count > 0)
+                index = (index + count) % count;
+            if (!IsPanSwipeEnabled || index < 0 || index >= count)
+                return;
+            var swiped = SelectedItem;
+            var from = SelectedIndex;
+            UserInteracted?.Invoke(this, new UserInteractedEventArgs(UserInteractionStatus.Started, from));
+            ItemSwiped?.Invoke(this, new ItemSwipedEventArgs(from, swiped, left ? ItemSwipeDirection.Left : ItemSwipeDirection.Right));
+            SelectedIndex = index;
+            UserInteracted?.Invoke(this, new UserInteractedEventArgs(UserInteractionStatus.Ended, index));
+        }
+    }
+
+    public class CarouselView : CardsView
+    {
+    }
+}
+
+namespace PanCardView.Controls
+{
+    public class IndicatorsControl : ContentView
+    {
+    }
+
+    public class LeftArrowControl : ContentView
+    {
+        public ImageSource ImageSource { get; set; }
+    }
+
+    public class RightArrowControl : ContentView
+    {
+        public ImageSource ImageSource { get; set; }
+    }
+}
+
+namespace PanCardView.EventArgs
+{
+    public enum ItemSwipeDirection
+    {
+        Left,
+        Right
+    }
+
+    public enum UserInteractionStatus
+    {
+        Started,
+        Ended
+    }
+
+    public class ItemSwipedEventArgs : System.EventArgs
+    {
+        public ItemSwipedEventArgs(int index, object item, ItemSwipeDirection direction)
+        {
+            Index = index;
+            Item = item;
+            Direction = direction;
+        }
+
+        public int Index { get; }
+        public object Item { get; }
+        public ItemSwipeDirection Direction { get; }
+    }
+
+    public class ItemAppearingEventArgs : System.EventArgs
+    {
+        public ItemAppearingEventArgs(int index, object item)
+        {
+            Index = index;
+            Item = item;
+        }
+
+        public int Index { get; }
+        public object Item { get; }
+    }
+
+    public class UserInteractedEventArgs : System.EventArgs
+    {
+        public UserInteractedEventArgs(UserInteractionStatus status, int index)
+        {
+            Status = status;
+            Index = index;
+        }
+
+        public UserInteractionStatus Status { get; }
+        public int Index { get; }
+    }
+}
