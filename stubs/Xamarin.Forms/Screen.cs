@@ -58,11 +58,14 @@ namespace Xamarin.Forms
             current = this;
             thread = new Thread(Loop) { IsBackground = true, Name = "Main loop" };
             thread.Start();
-            Invoke(() =>
+            Call(() =>
             {
                 VisualElement.FocusedElement = null;
                 createApp().Show();
+                return 0;
             });
+            echo?.WriteLine(Text);
+            WaitSettled();
         }
 
         public void Report(string line)
