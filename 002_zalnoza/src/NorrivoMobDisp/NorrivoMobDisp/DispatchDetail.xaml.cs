@@ -377,6 +377,7 @@ namespace ZALNOZA
                 }
              
             }
+            popup.IsVisible = false;
             activityIndicator.IsVisible = false;
             activityIndicator.IsRunning = false;
         }
