@@ -11,11 +11,13 @@ namespace PanCardView
     public delegate void CardsViewUserInteractedHandler(CardsView view, UserInteractedEventArgs args);
 
     // Shows the selected item built from ItemTemplate (with the item as BindingContext) under a "‹ i/n ›" line;
-    // a finger swiping left moves to the next item, right to the previous one.
+    // a finger swiping left moves to the next item, right to the previous one. ItemAppearing is raised once the page's
+    // current work is done, for the card then on the screen only (as a phone draws it).
     public class CardsView : AbsoluteLayout
     {
         readonly Label position = new Label();
         View current;
+        int shows;
 
         static void Show(BindableObject b, object o, object n) => ((CardsView)b).Show();
 
@@ -49,6 +51,7 @@ namespace PanCardView
 
         void Show()
         {
+            var shown = ++shows;
             if (current != null)
                 Children.Remove(current);
             current = null;
@@ -63,7 +66,11 @@ namespace PanCardView
                 current.BindingContext = item;
                 Children.Insert(1, current);
             }
-            ItemAppearing?.Invoke(this, new ItemAppearingEventArgs(SelectedIndex, item));
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (shown == shows)
+                    ItemAppearing?.Invoke(this, new ItemAppearingEventArgs(SelectedIndex, item));
+            });
         }
 
         void Swipe(bool left)

@@ -93,6 +93,7 @@ namespace ZALNOZA
         }
         private void OnFileDownloaded(object sender, DownloadEventArgs e)
         {
+            DependencyService.Get<IDownload>().OnFileDownloaded -= OnFileDownloaded;
             if (e.FileSaved)
             {
                 if (cShare)
