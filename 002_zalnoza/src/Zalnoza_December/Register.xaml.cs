@@ -360,7 +360,7 @@ namespace ZALNOZA
                 otpChk.IsVisible = false;
                 message.IsVisible = true;
             }
-            (sender as Xamarin.Forms.Button).IsEnabled = true;
+            (sender as Xamarin.Forms.Button).IsEnabled = resCode != 1;
         }
 
         async private void Chkappr_Clicked(object sender, EventArgs e)
