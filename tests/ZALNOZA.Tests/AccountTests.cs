@@ -18,8 +18,6 @@ namespace ZALNOZA.Tests
             return app;
         }
 
-        static Customer Demo(AppSession app) => app.State.FindByDevice(app.DeviceId);
-
         // The first numbered thing below the line holding the label (the field under a caption).
         static int Below(AppSession app, string label)
         {
@@ -91,7 +89,7 @@ namespace ZALNOZA.Tests
             app.Tap(today);
             app.Shows("Brass Diya Set", "Quantity: 25", "Pending");
             Assert.DoesNotContain("Code :", app.Text);
-            Assert.Equal("Brass Diya Set", Demo(app).CustomOrders.Last().Name);
+            Assert.Equal("Brass Diya Set", app.Customer.CustomOrders.Last().Name);
         }
 
         [Fact]
@@ -124,7 +122,7 @@ namespace ZALNOZA.Tests
             app.Tap("<Rebook>");
             app.Toasted("Order rebooked Successfully!");
             app.Shows("[img cart.png] 1", "Send Details");
-            var line = Assert.Single(Demo(app).Cart);
+            var line = Assert.Single(app.Customer.Cart);
             Assert.Equal(("P1003", 36, "Blue only"), (line.Code, line.Qty, line.Remarks));
         }
 
@@ -150,13 +148,13 @@ namespace ZALNOZA.Tests
             app.Tap("<Rebook>");
             app.Toasted("Enter Quantity in multiple of 12");
             app.Shows("<Rebook>");
-            Assert.Single(Demo(app).Cart);
+            Assert.Single(app.Customer.Cart);
             app.Screen.Back();
             Assert.DoesNotContain("<Rebook>", app.Text);
             app.State.Products.RemoveAll(p => p.Code == "P1101");
             OpenRebook(app, "Non-Stick Frying Pan 24 cm");
             app.Toasted("Booking Failed. Please try again.");
-            Demo(app).Status = RegStatus.Refused;
+            app.Customer.Status = RegStatus.Refused;
             OpenRebook(app, "Cooker Gasket Set");
             app.Toasted("Please check your subscription status.");
             Assert.DoesNotContain("<Rebook>", app.Text);
@@ -263,11 +261,11 @@ namespace ZALNOZA.Tests
             app.Shows("No Ledger Details available");
             Assert.DoesNotContain("Closing", app.Text);
             app.Screen.Back();
-            Demo(app).Ledger.Clear();
+            app.Customer.Ledger.Clear();
             app.Tap("Ledger");
             app.Shows("No Ledger Details available");
             app.Screen.Back();
-            Demo(app).Outstanding.Clear();
+            app.Customer.Outstanding.Clear();
             app.Tap("Outstanding");
             app.Shows("No Outstanding Details available");
             Assert.DoesNotContain("Till Date Balance", app.Text);

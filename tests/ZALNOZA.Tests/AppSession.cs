@@ -38,6 +38,7 @@ namespace ZALNOZA.Tests
         }
 
         public ServerState State => Server.State;
+        public Customer Customer => State.FindByDevice(DeviceId);
         public string Text => Screen.Text;
 
         public void Tap(string text) => Screen.Tap(Number(text));
@@ -61,7 +62,7 @@ namespace ZALNOZA.Tests
         public void Toasted(string text) =>
             Assert.True(Screen.Reports.Any(r => r.Contains(text)), $"no report '{text}' in:\n{string.Join("\n", Screen.Reports)}");
 
-        static int FreePort()
+        public static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -10,8 +10,6 @@ namespace ZALNOZA.Tests
     // Issue 7: catalogue, product details, product images, cart, search tab, new arrivals tab.
     public class CatalogueTests
     {
-        static Customer Demo(AppSession app) => app.State.FindByDevice(app.DeviceId);
-
         static void InCart(ServerState s, int billNo, string code, int qty, string remarks = "") =>
             s.FindByDevice("demo-device").Cart.Add(new CartLine { BillNo = billNo, Code = code, Qty = qty, Rate = s.FindProduct(code).Rate, Remarks = remarks, Date = DateTime.Today });
 
@@ -86,7 +84,7 @@ namespace ZALNOZA.Tests
             app.Tap("<Save>");
             Assert.Equal("Toast: Booking Done Successfully!", LastReport(app));
             Assert.Equal("1", Badge(app));
-            var line = Assert.Single(Demo(app).Cart);
+            var line = Assert.Single(app.Customer.Cart);
             Assert.Equal(("P1001", 3, 1250m, "urgent"), (line.Code, line.Qty, line.Rate, line.Remarks));
         }
 
@@ -133,12 +131,12 @@ namespace ZALNOZA.Tests
             app.Tap("<Update>");
             Assert.Equal("Toast: Cart Details updated Successfully!", LastReport(app));
             app.Shows("2 | 38 | ₹ 4120.00", "36 Pcs = ₹1,620.00", "Remarks : blue");
-            Assert.Equal((36, "blue"), (Demo(app).Cart[1].Qty, Demo(app).Cart[1].Remarks));
+            Assert.Equal((36, "blue"), (app.Customer.Cart[1].Qty, app.Customer.Cart[1].Remarks));
             app.Tap("<Remove>");
             app.Shows("Are you sure you want to Remove this item from Cart?");
             app.Screen.Answer("Yes");
             Assert.Equal("Toast: This Product has been removed from cart.", LastReport(app));
-            Assert.Equal("P1003", Assert.Single(Demo(app).Cart).Code);
+            Assert.Equal("P1003", Assert.Single(app.Customer.Cart).Code);
             app.Shows("1 | 36 | ₹ 1620.00");
             Assert.DoesNotContain("Pressure Cooker 3 Litre", app.Text);
             app.Tap("Checkout");
@@ -147,8 +145,8 @@ namespace ZALNOZA.Tests
             Assert.Equal("Toast: Your orders have been confirmed! Your cart is empty now", LastReport(app));
             app.Shows("No Items present in CART");
             Assert.DoesNotContain("Checkout", app.Text);
-            Assert.Empty(Demo(app).Cart);
-            var order = Demo(app).Bookings.Last();
+            Assert.Empty(app.Customer.Cart);
+            var order = app.Customer.Bookings.Last();
             Assert.Equal(("P1003", 36, "Pending", DateTime.Today), (order.Code, order.Qty, order.Status, order.Date));
             app.Tap("back.png");
             Assert.Equal("", Badge(app));
@@ -255,12 +253,12 @@ namespace ZALNOZA.Tests
             app.Screen.Type(qty, "18");
             app.Tap("<Save>");
             Assert.Equal("Toast: Enter Quantity in Multiple of 12", LastReport(app));
-            Assert.Empty(Demo(app).Cart);
+            Assert.Empty(app.Customer.Cart);
             InCart(app.State, 2001, "P1003", 12);
             app.Screen.Type(qty, "24");
             app.Tap("<Save>");
             Assert.Equal("Toast: Item already exists in the cart. Kindly go to your cart and modify the quantity instead.", LastReport(app));
-            Assert.Equal(12, Assert.Single(Demo(app).Cart).Qty);
+            Assert.Equal(12, Assert.Single(app.Customer.Cart).Qty);
             Assert.DoesNotContain("<Save>", app.Text);
             app.Tap("<Book Now>");
             Assert.Equal("Toast: Item already exists in the cart. Kindly go to your cart and modify the quantity instead", LastReport(app));
@@ -292,8 +290,8 @@ namespace ZALNOZA.Tests
             app.Screen.Answer("No");
             app.Tap("Checkout");
             app.Screen.Answer("No");
-            Assert.Equal(24, Assert.Single(Demo(app).Cart).Qty);
-            Assert.DoesNotContain(Demo(app).Bookings, b => b.Date == DateTime.Today);
+            Assert.Equal(24, Assert.Single(app.Customer.Cart).Qty);
+            Assert.DoesNotContain(app.Customer.Bookings, b => b.Date == DateTime.Today);
         }
     }
 }

@@ -16,8 +16,6 @@ namespace ZALNOZA.Tests
             return app;
         }
 
-        static Customer Demo(AppSession app) => app.State.FindByDevice(app.DeviceId);
-
         // A real image file for the gallery: the server's placeholder picture.
         static string Picture(AppSession app)
         {
@@ -59,7 +57,7 @@ namespace ZALNOZA.Tests
             app.Type("Address 3", "Near Station");
             app.Tap("Save Profile");
             app.Toasted("Details Saved successfully.");
-            var me = Demo(app);
+            var me = app.Customer;
             Assert.Equal(("Mehta Traders Pvt", "accounts@mehta.example", "Near Station", "9876543210"),
                 (me["COMPNAME"], me["EMAIL"], me["PAR_ADD3"], me["MOBNO"]));
         }
@@ -84,7 +82,7 @@ namespace ZALNOZA.Tests
             app.Type("Email", "");
             Save("Company", "Meht", "Please enter a valid Company Name.");
             Save("Company", " ", "Please enter a valid Company Name.");
-            Assert.Equal(("9876543210", "Mehta Traders"), (Demo(app)["MOBNO"], Demo(app)["COMPNAME"]));
+            Assert.Equal(("9876543210", "Mehta Traders"), (app.Customer["MOBNO"], app.Customer["COMPNAME"]));
             Assert.DoesNotContain(app.Screen.Reports, r => r.Contains("Details Saved"));
         }
 
@@ -102,7 +100,7 @@ namespace ZALNOZA.Tests
             Pick(app, "Edit", path);
             app.Toasted("Image Loaded Sucessfully");
             app.Tap("Save Image");
-            Assert.Equal("/images/profile/1.jpg", Demo(app).Picture);
+            Assert.Equal("/images/profile/1.jpg", app.Customer.Picture);
             Assert.Equal(File.ReadAllBytes(path), app.State.Images["/images/profile/1.jpg"]);
             app.Shows("Edit");
             app.Screen.Back();
@@ -136,7 +134,7 @@ namespace ZALNOZA.Tests
             app.Type("Remarks", "Antique finish");
             app.Tap("Save Order");
             app.Toasted("Ordr saved Sucessfully");
-            var order = Demo(app).CustomOrders.Last();
+            var order = app.Customer.CustomOrders.Last();
             Assert.Equal(("Brass Diya Set", 25, "Antique finish", "/images/custom/" + order.Vch + ".jpg"), (order.Name, order.Qty, order.Remarks, order.Image));
             app.Screen.Back();
             app.Screen.Tab("Account");
@@ -150,7 +148,7 @@ namespace ZALNOZA.Tests
         {
             using var app = OnMore();
             app.Tap("Custom Orders");
-            int before = Demo(app).CustomOrders.Count;
+            int before = app.Customer.CustomOrders.Count;
             app.Tap("Save Order");
             Alerted(app, "Please enter Product Name.");
             app.Type("Product Name", "Steel Tiffin 3 tier");
@@ -159,12 +157,12 @@ namespace ZALNOZA.Tests
             app.Type("Quantity", "0");
             app.Tap("Save Order");
             Alerted(app, "Please enter Quantity.");
-            Assert.Equal(before, Demo(app).CustomOrders.Count);
+            Assert.Equal(before, app.Customer.CustomOrders.Count);
             app.Type("Quantity", "40");
             app.Tap("Save Order");
             app.Toasted("Thanks you for your Order. We shall get back to you soon.");
-            var order = Demo(app).CustomOrders.Last();
-            Assert.Equal((before + 1, "Steel Tiffin 3 tier", 40, ""), (Demo(app).CustomOrders.Count, order.Name, order.Qty, order.Image));
+            var order = app.Customer.CustomOrders.Last();
+            Assert.Equal((before + 1, "Steel Tiffin 3 tier", 40, ""), (app.Customer.CustomOrders.Count, order.Name, order.Qty, order.Image));
         }
 
         [Fact]

@@ -44,17 +44,6 @@ namespace ZALNOZA.Tests
             }
         }
 
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        static Customer Device(AppSession app) => app.State.FindByDevice(app.DeviceId);
-
         static void Pending(ServerState state, string device, RegStatus status) => state.Customers.Add(new Customer
         {
             Id = 77, DeviceId = device, Status = status, Otp = "4321", OtpExpires = DateTime.Now.AddMinutes(2),
@@ -104,13 +93,13 @@ namespace ZALNOZA.Tests
             app.Type("Enter GSTIN.", "27ABCDE1234F1Z5");
             app.Tap("<Register>");
             app.Shows("OTP\n---", "An OTP has been sent by SMS to 9876543210.", "Please enter it below.", "<Resend OTP> (disabled)");
-            Assert.Equal(RegStatus.Otp, Device(app).Status);
-            app.Type("Entry:", Device(app).Otp);
+            Assert.Equal(RegStatus.Otp, app.Customer.Status);
+            app.Type("Entry:", app.Customer.Otp);
             app.Tap("<Ok>");
             app.Shows(Approved, "<Check for Approval>");
             app.Tap("<Check for Approval>");
             app.Shows("Tabs: [Home]", "Asha Rao | ");
-            var me = Device(app);
+            var me = app.Customer;
             Assert.Equal(RegStatus.Approved, me.Status);
             Assert.Equal(("9876543210", "Asha Rao", "Rao Traders", "12 MG Road", "27ABCDE1234F1Z5"),
                 (me["MOBNO"], me["USERNAME"], me["COMPNAME"], me["PAR_ADD1"], me["GSTIN"]));
@@ -151,7 +140,7 @@ namespace ZALNOZA.Tests
             app.Type("Enter Area.", "Kothrud");
             app.Tap("<Step 2");
             app.Shows("Register- Step2", "<Register>");
-            Assert.Null(Device(app));
+            Assert.Null(app.Customer);
         }
 
         [Fact]
@@ -162,11 +151,11 @@ namespace ZALNOZA.Tests
             app.Tap("<Step 2");
             app.Tap("<Register>");
             Until(app, () => app.Text.Contains("] <Resend OTP>"), "Resend enabled at zero");
-            var first = Device(app).Otp;
+            var first = app.Customer.Otp;
             app.Type("Entry:", first);
             app.Tap("<Ok>");
             Alert(app, "OTP Expired.Please click on Resend for New OTP.");
-            Assert.Equal(RegStatus.Otp, Device(app).Status);
+            Assert.Equal(RegStatus.Otp, app.Customer.Status);
 
             lock (app.State)
                 app.State.OtpExpiry = 120;
@@ -175,18 +164,18 @@ namespace ZALNOZA.Tests
             app.Shows("An OTP has been sent by SMS to 9876543210.", "<Resend OTP> (disabled)");
             Until(app, () => app.Text.Contains("<Resend OTP(01:5"), "the countdown");
             app.Shows("(01:5", ")> (disabled)");
-            Assert.True(Device(app).OtpExpires > DateTime.Now.AddSeconds(100));
+            Assert.True(app.Customer.OtpExpires > DateTime.Now.AddSeconds(100));
 
             app.Type("Entry:", "0000");
             app.Tap("<Ok>");
             Alert(app, "Invalid OTP.");
             app.Shows("OTP\n---");
-            Assert.Equal(RegStatus.Otp, Device(app).Status);
+            Assert.Equal(RegStatus.Otp, app.Customer.Status);
 
             app.Tap("<Re Register>");
             app.Shows("Register - Step1", "Entry: \"9876543210\"");
             Assert.DoesNotContain("<Skip >", app.Text);
-            Assert.Null(Device(app));
+            Assert.Null(app.Customer);
         }
 
         [Fact]
@@ -195,7 +184,7 @@ namespace ZALNOZA.Tests
             using var app = new AppSession("new-phone");
             app.Tap("<Skip >");
             app.Shows("Tabs: [Home]", "Guest | ");
-            var guest = Device(app);
+            var guest = app.Customer;
             Assert.True(guest.Guest);
             Assert.Equal((RegStatus.Approved, "9999999999"), (guest.Status, guest["MOBNO"]));
         }
@@ -246,12 +235,12 @@ namespace ZALNOZA.Tests
             app.Shows("| Are you sure want to Signout?", "answer Cancel | Ok");
             app.Screen.Answer("Cancel");
             app.Shows("Tabs: Home | Search | New | Account | [More]");
-            Assert.NotNull(Device(app));
+            Assert.NotNull(app.Customer);
             app.Tap("Signout");
             app.Screen.Answer("Ok");
             app.Toasted("Toast: You have been signed out.");
             app.Shows("Register - Step1");
-            Assert.Null(Device(app));
+            Assert.Null(app.Customer);
             Assert.False(app.State.Tokens.ContainsKey("demo-device"));
         }
 
@@ -278,7 +267,7 @@ namespace ZALNOZA.Tests
         public void ServerDownShowsTheConnectionPageAndRetryStartsOver()
         {
             using var app = new AppSession(start: false);
-            int closed = FreePort();
+            int closed = AppSession.FreePort();
             Environment.SetEnvironmentVariable("ZALNOZA_SERVER", "http://127.0.0.1:" + closed);
             app.Screen.Start(MainActivity.LoadApplication);
             const string offline = "Please check your internet connection!!";
@@ -291,7 +280,7 @@ namespace ZALNOZA.Tests
 
             var server = SellerServer.StartAsync(new ServerOptions
             {
-                HttpPort = closed, SmtpPort = FreePort(), MailDir = Path.Combine(app.Home, "mail2"), Log = TextWriter.Null
+                HttpPort = closed, SmtpPort = AppSession.FreePort(), MailDir = Path.Combine(app.Home, "mail2"), Log = TextWriter.Null
             }).Result;
             try
             {
