@@ -55,10 +55,8 @@ namespace ZALNOZA
                 case "PENDING":
                     return Color.FromHex("#f58121");
                 case "CANCELLED":
-                case "REJECTED":
                     return Color.Red;
                 case "DISPATCHED":
-                case "COMPLETED":
                     return Color.Green;
                 default:
                     return Color.Black;

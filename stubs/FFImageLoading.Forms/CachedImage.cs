@@ -15,9 +15,7 @@ namespace FFImageLoading.Forms
         public static readonly BindableProperty CacheDurationProperty = BindableProperty.Create(nameof(CacheDuration), typeof(TimeSpan?), typeof(CachedImage));
         public static readonly BindableProperty CacheTypeProperty = BindableProperty.Create(nameof(CacheType), typeof(CacheType?), typeof(CachedImage));
 
-        [Xamarin.Forms.TypeConverter(typeof(ImageSourceConverter))]
         public ImageSource LoadingPlaceholder { get => (ImageSource)GetValue(LoadingPlaceholderProperty); set => SetValue(LoadingPlaceholderProperty, value); }
-        [Xamarin.Forms.TypeConverter(typeof(ImageSourceConverter))]
         public ImageSource ErrorPlaceholder { get => (ImageSource)GetValue(ErrorPlaceholderProperty); set => SetValue(ErrorPlaceholderProperty, value); }
         public bool DownsampleToViewSize { get => (bool)GetValue(DownsampleToViewSizeProperty); set => SetValue(DownsampleToViewSizeProperty, value); }
         public bool? BitmapOptimizations { get => (bool?)GetValue(BitmapOptimizationsProperty); set => SetValue(BitmapOptimizationsProperty, value); }
@@ -25,9 +23,8 @@ namespace FFImageLoading.Forms
         public CacheType? CacheType { get => (CacheType?)GetValue(CacheTypeProperty); set => SetValue(CacheTypeProperty, value); }
     }
 
-    public class ImageSourceConverter : Xamarin.Forms.TypeConverter
+    public class ImageSourceConverter : Xamarin.Forms.ImageSourceConverter
     {
-        public override object ConvertFromInvariantString(string value) => string.IsNullOrWhiteSpace(value) ? null : (ImageSource)value.Trim();
     }
 }
 
@@ -36,7 +33,6 @@ namespace FFImageLoading.Cache
     public enum CacheType
     {
         Memory,
-        Disk,
         All
     }
 }

@@ -24,9 +24,6 @@ namespace PanCardView
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(CardsView), propertyChanged: Show);
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(CardsView), propertyChanged: Show);
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(CardsView), 0, BindingMode.TwoWay, propertyChanged: Show);
-        public static readonly BindableProperty IsCyclicalProperty = BindableProperty.Create(nameof(IsCyclical), typeof(bool), typeof(CardsView), false);
-        public static readonly BindableProperty IsPanInteractionEnabledProperty = BindableProperty.Create(nameof(IsPanInteractionEnabled), typeof(bool), typeof(CardsView), true);
-        public static readonly BindableProperty IsPanSwipeEnabledProperty = BindableProperty.Create(nameof(IsPanSwipeEnabled), typeof(bool), typeof(CardsView), true);
 
         public CardsView()
         {
@@ -39,11 +36,11 @@ namespace PanCardView
         public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
         public DataTemplate ItemTemplate { get => (DataTemplate)GetValue(ItemTemplateProperty); set => SetValue(ItemTemplateProperty, value); }
         public int SelectedIndex { get => (int)GetValue(SelectedIndexProperty); set => SetValue(SelectedIndexProperty, value); }
-        public bool IsCyclical { get => (bool)GetValue(IsCyclicalProperty); set => SetValue(IsCyclicalProperty, value); }
-        public bool IsPanInteractionEnabled { get => (bool)GetValue(IsPanInteractionEnabledProperty); set => SetValue(IsPanInteractionEnabledProperty, value); }
-        public bool IsPanSwipeEnabled { get => (bool)GetValue(IsPanSwipeEnabledProperty); set => SetValue(IsPanSwipeEnabledProperty, value); }
+        public bool IsCyclical { get; set; }
+        public bool IsPanInteractionEnabled { get; set; }
+        public bool IsPanSwipeEnabled { get; set; } = true;
         public int ItemsCount => ItemsSource?.Cast<object>().Count() ?? 0;
-        public object SelectedItem => SelectedIndex >= 0 && SelectedIndex < ItemsCount ? ItemsSource.Cast<object>().ElementAt(SelectedIndex) : null;
+        object SelectedItem => SelectedIndex >= 0 && SelectedIndex < ItemsCount ? ItemsSource.Cast<object>().ElementAt(SelectedIndex) : null;
 
         public event CardsViewItemSwipedHandler ItemSwiped;
         public event CardsViewItemAppearingHandler ItemAppearing;
@@ -69,7 +66,7 @@ namespace PanCardView
             Device.BeginInvokeOnMainThread(() =>
             {
                 if (shown == shows)
-                    ItemAppearing?.Invoke(this, new ItemAppearingEventArgs(SelectedIndex, item));
+                    ItemAppearing?.Invoke(this, new ItemAppearingEventArgs(item));
             });
         }
 
@@ -82,11 +79,10 @@ namespace PanCardView
             if (!IsPanSwipeEnabled || index < 0 || index >= count)
                 return;
             var swiped = SelectedItem;
-            var from = SelectedIndex;
-            UserInteracted?.Invoke(this, new UserInteractedEventArgs(UserInteractionStatus.Started, from));
-            ItemSwiped?.Invoke(this, new ItemSwipedEventArgs(from, swiped, left ? ItemSwipeDirection.Left : ItemSwipeDirection.Right));
+            UserInteracted?.Invoke(this, new UserInteractedEventArgs(UserInteractionStatus.Started));
+            ItemSwiped?.Invoke(this, new ItemSwipedEventArgs(swiped));
             SelectedIndex = index;
-            UserInteracted?.Invoke(this, new UserInteractedEventArgs(UserInteractionStatus.Ended, index));
+            UserInteracted?.Invoke(this, new UserInteractedEventArgs(UserInteractionStatus.Ended));
         }
     }
 
@@ -114,12 +110,6 @@ namespace PanCardView.Controls
 
 namespace PanCardView.EventArgs
 {
-    public enum ItemSwipeDirection
-    {
-        Left,
-        Right
-    }
-
     public enum UserInteractionStatus
     {
         Started,
@@ -128,39 +118,31 @@ namespace PanCardView.EventArgs
 
     public class ItemSwipedEventArgs : System.EventArgs
     {
-        public ItemSwipedEventArgs(int index, object item, ItemSwipeDirection direction)
+        public ItemSwipedEventArgs(object item)
         {
-            Index = index;
             Item = item;
-            Direction = direction;
         }
 
-        public int Index { get; }
         public object Item { get; }
-        public ItemSwipeDirection Direction { get; }
     }
 
     public class ItemAppearingEventArgs : System.EventArgs
     {
-        public ItemAppearingEventArgs(int index, object item)
+        public ItemAppearingEventArgs(object item)
         {
-            Index = index;
             Item = item;
         }
 
-        public int Index { get; }
         public object Item { get; }
     }
 
     public class UserInteractedEventArgs : System.EventArgs
     {
-        public UserInteractedEventArgs(UserInteractionStatus status, int index)
+        public UserInteractedEventArgs(UserInteractionStatus status)
         {
             Status = status;
-            Index = index;
         }
 
         public UserInteractionStatus Status { get; }
-        public int Index { get; }
     }
 }

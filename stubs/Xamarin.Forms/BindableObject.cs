@@ -14,56 +14,34 @@ namespace Xamarin.Forms
         Default,
         TwoWay,
         OneWay,
-        OneWayToSource,
-        OneTime
+        OneWayToSource
     }
 
     public sealed class BindableProperty
     {
         public delegate void BindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue);
-        public delegate void BindingPropertyChangingDelegate(BindableObject bindable, object oldValue, object newValue);
         public delegate object CoerceValueDelegate(BindableObject bindable, object value);
-        public delegate bool ValidateValueDelegate(BindableObject bindable, object value);
 
-        BindableProperty(string propertyName, Type returnType, Type declaringType, object defaultValue, BindingMode defaultBindingMode)
+        BindableProperty(string propertyName, Type returnType, object defaultValue, BindingMode defaultBindingMode)
         {
             PropertyName = propertyName;
             ReturnType = returnType;
-            DeclaringType = declaringType;
             DefaultValue = defaultValue ?? (returnType.IsValueType ? Activator.CreateInstance(returnType) : null);
             DefaultBindingMode = defaultBindingMode == BindingMode.Default ? BindingMode.OneWay : defaultBindingMode;
         }
 
         public string PropertyName { get; }
         public Type ReturnType { get; }
-        public Type DeclaringType { get; }
         public object DefaultValue { get; }
         public BindingMode DefaultBindingMode { get; }
         internal BindingPropertyChangedDelegate Changed { get; private set; }
-        internal BindingPropertyChangingDelegate Changing { get; private set; }
         internal CoerceValueDelegate Coerce { get; private set; }
-        internal ValidateValueDelegate Validate { get; private set; }
 
         public static BindableProperty Create(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
+            BindingMode defaultBindingMode = BindingMode.OneWay, BindingPropertyChangedDelegate propertyChanged = null,
             CoerceValueDelegate coerceValue = null)
         {
-            return new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode)
-            {
-                Changed = propertyChanged,
-                Changing = propertyChanging,
-                Coerce = coerceValue,
-                Validate = validateValue
-            };
-        }
-
-        public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue = null,
-            BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
-            BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
-            CoerceValueDelegate coerceValue = null)
-        {
-            return Create(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue, propertyChanged, propertyChanging, coerceValue);
+            return new BindableProperty(propertyName, returnType, defaultValue, defaultBindingMode) { Changed = propertyChanged, Coerce = coerceValue };
         }
     }
 
@@ -95,8 +73,6 @@ namespace Xamarin.Forms
             });
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
-        public event EventHandler BindingContextChanged;
 
         public object BindingContext
         {
@@ -106,8 +82,6 @@ namespace Xamarin.Forms
 
         public object GetValue(BindableProperty property) => slots.TryGetValue(property, out var slot) ? slot.Value : property.DefaultValue;
 
-        public bool IsSet(BindableProperty property) => slots.ContainsKey(property);
-
         public void SetValue(BindableProperty property, object value)
         {
             if (bindings.TryGetValue(property, out var binding) && !binding.PushesBack)
@@ -115,19 +89,9 @@ namespace Xamarin.Forms
             SetValueCore(property, value, ValueSource.Local);
         }
 
-        public void ClearValue(BindableProperty property)
-        {
-            if (!slots.TryGetValue(property, out var slot))
-                return;
-            slots.Remove(property);
-            Changed(property, slot.Value, property.DefaultValue, ValueSource.Local);
-        }
-
         internal void SetValueCore(BindableProperty property, object value, ValueSource source)
         {
             if (!ValueConverter.TryConvert(ref value, property.ReturnType))
-                throw new ArgumentException($"Value is an invalid value for {property.PropertyName}", nameof(value));
-            if (property.Validate != null && !property.Validate(this, value))
                 throw new ArgumentException($"Value is an invalid value for {property.PropertyName}", nameof(value));
             if (property.Coerce != null)
                 value = property.Coerce(this, value);
@@ -136,39 +100,29 @@ namespace Xamarin.Forms
                 && (slot.Source == ValueSource.Local || slot.Source == ValueSource.Binding))
                 return;
             var old = slot != null ? slot.Value : property.DefaultValue;
-            var same = Equals(old, value);
-            if (!same)
-            {
-                property.Changing?.Invoke(this, old, value);
-                OnPropertyChanging(property.PropertyName);
-            }
             slots[property] = new Slot { Value = value, Source = source };
-            if (!same)
-                Changed(property, old, value, source);
-        }
-
-        void Changed(BindableProperty property, object old, object value, ValueSource source)
-        {
+            if (Equals(old, value))
+                return;
             OnPropertyChanged(property.PropertyName);
             property.Changed?.Invoke(this, old, value);
             if (source != ValueSource.Binding && bindings.TryGetValue(property, out var binding))
                 binding.PushBack();
         }
 
-        public void SetBinding(BindableProperty targetProperty, BindingBase binding)
+        public void SetBinding(BindableProperty targetProperty, Binding binding)
         {
             RemoveBinding(targetProperty);
-            var expression = new BindingExpression((Binding)binding, this, targetProperty);
+            var expression = new BindingExpression(binding, this, targetProperty);
             bindings[targetProperty] = expression;
             expression.Apply(false);
         }
 
-        public void SetBinding(BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, string stringFormat = null)
+        public void SetBinding(BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default)
         {
-            SetBinding(targetProperty, new Binding(path, mode, converter, null, stringFormat));
+            SetBinding(targetProperty, new Binding(path, mode));
         }
 
-        public void RemoveBinding(BindableProperty property)
+        void RemoveBinding(BindableProperty property)
         {
             if (bindings.TryGetValue(property, out var binding))
             {
@@ -179,24 +133,18 @@ namespace Xamarin.Forms
 
         internal bool HasBinding(BindableProperty property) => bindings.ContainsKey(property);
 
-        public static void SetInheritedBindingContext(BindableObject bindable, object value)
+        internal static void SetInheritedBindingContext(BindableObject bindable, object value)
         {
             bindable.SetValueCore(BindingContextProperty, value, ValueSource.Inherited);
         }
 
         protected virtual void OnBindingContextChanged()
         {
-            BindingContextChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
-        {
-            PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
         }
     }
 
@@ -212,9 +160,9 @@ namespace Xamarin.Forms
                 return true;
             try
             {
-                if (value is string text && target.GetCustomAttribute<TypeConverterAttribute>() is TypeConverterAttribute attribute)
+                if (value is string text && TypeConverter.Of(target) is TypeConverter converter)
                 {
-                    value = ((TypeConverter)Activator.CreateInstance(Type.GetType(attribute.ConverterTypeName, true))).ConvertFromInvariantString(text);
+                    value = converter.ConvertFromInvariantString(text);
                     return true;
                 }
                 var source = value;

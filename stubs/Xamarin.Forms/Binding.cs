@@ -14,13 +14,7 @@ namespace Xamarin.Forms
         object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
     }
 
-    public abstract class BindingBase
-    {
-        public BindingMode Mode { get; set; }
-        public string StringFormat { get; set; }
-    }
-
-    public sealed class Binding : BindingBase
+    public sealed class Binding
     {
         public Binding()
         {
@@ -38,6 +32,8 @@ namespace Xamarin.Forms
         }
 
         public string Path { get; set; }
+        public BindingMode Mode { get; set; }
+        public string StringFormat { get; set; }
         public IValueConverter Converter { get; set; }
         public object ConverterParameter { get; set; }
         public object Source { get; set; }
@@ -84,7 +80,7 @@ namespace Xamarin.Forms
                         return;
                     var name = parts[i].Trim();
                     names.Add(name);
-                    if (Mode != BindingMode.OneTime && value is INotifyPropertyChanged source)
+                    if (value is INotifyPropertyChanged source)
                     {
                         source.PropertyChanged += SourceChanged;
                         watched.Add(source);

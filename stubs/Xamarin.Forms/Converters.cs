@@ -6,25 +6,24 @@ using System.Reflection;
 
 namespace Xamarin.Forms
 {
-    [AttributeUsage(AttributeTargets.All)]
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]
     public sealed class TypeConverterAttribute : Attribute
     {
         public TypeConverterAttribute(Type type)
         {
-            ConverterTypeName = type.AssemblyQualifiedName;
+            ConverterType = type;
         }
 
-        public TypeConverterAttribute(string typeName)
-        {
-            ConverterTypeName = typeName;
-        }
-
-        public string ConverterTypeName { get; }
+        internal Type ConverterType { get; }
     }
 
     public abstract class TypeConverter
     {
         public abstract object ConvertFromInvariantString(string value);
+
+        // The converter named by a [TypeConverter] on the type or one of its bases, else null.
+        internal static TypeConverter Of(Type type) =>
+            type.GetCustomAttribute<TypeConverterAttribute>() is TypeConverterAttribute a ? (TypeConverter)Activator.CreateInstance(a.ConverterType) : null;
 
         internal static double Number(string s) => double.Parse(s.Trim(), NumberStyles.Number, CultureInfo.InvariantCulture);
 
@@ -45,7 +44,7 @@ namespace Xamarin.Forms
     public sealed class ColorTypeConverter : TypeConverter
     {
         public override object ConvertFromInvariantString(string value) =>
-            value.Trim().StartsWith("#") ? Color.FromHex(value) : value.Trim() == "Default" ? Color.Default : Named(typeof(Color), value, value);
+            value.Trim().StartsWith("#") ? Color.FromHex(value) : Named(typeof(Color), value, value);
     }
 
     public sealed class ThicknessTypeConverter : TypeConverter
@@ -73,8 +72,6 @@ namespace Xamarin.Forms
         public override object ConvertFromInvariantString(string value)
         {
             var v = value.Trim();
-            if (v.Equals("Auto", StringComparison.OrdinalIgnoreCase))
-                return GridLength.Auto;
             if (v.EndsWith("*"))
                 return new GridLength(v.Length == 1 ? 1 : Number(v.TrimEnd('*')), GridUnitType.Star);
             return new GridLength(Number(v));
@@ -97,16 +94,9 @@ namespace Xamarin.Forms
         public override object ConvertFromInvariantString(string value) => Named(typeof(Keyboard), value, value);
     }
 
-    public sealed class ImageSourceConverter : TypeConverter
+    public class ImageSourceConverter : TypeConverter
     {
         public override object ConvertFromInvariantString(string value) => string.IsNullOrWhiteSpace(value) ? null : (ImageSource)value.Trim();
-    }
-
-    public sealed class FontSizeConverter : TypeConverter
-    {
-        public override object ConvertFromInvariantString(string value) =>
-            double.TryParse(value, NumberStyles.Number, CultureInfo.InvariantCulture, out var size)
-                ? size : Device.GetNamedSize((NamedSize)Enum.Parse(typeof(NamedSize), value.Trim()), typeof(Label));
     }
 
     public sealed class FontAttributesConverter : TypeConverter
@@ -123,16 +113,14 @@ namespace Xamarin.Forms
     {
         public override object ConvertFromInvariantString(string value)
         {
-            double size = Device.GetNamedSize(NamedSize.Default, typeof(Label));
+            var size = 14d;
             var attributes = FontAttributes.None;
             foreach (var part in value.Split(',').Select(p => p.Trim()))
             {
                 if (double.TryParse(part, NumberStyles.Number, CultureInfo.InvariantCulture, out var n))
                     size = n;
-                else if (Enum.TryParse(part, out FontAttributes a))
-                    attributes |= a;
                 else
-                    size = Device.GetNamedSize((NamedSize)Enum.Parse(typeof(NamedSize), part), typeof(Label));
+                    attributes |= (FontAttributes)Enum.Parse(typeof(FontAttributes), part);
             }
             return Font.SystemFontOfSize(size, attributes);
         }

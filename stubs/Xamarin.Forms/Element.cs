@@ -1,10 +1,8 @@
 // Stand-in for Xamarin.Forms: the element tree (parents, logical children, names, effects) and resources with styles.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms
 {
@@ -23,17 +21,9 @@ namespace Xamarin.Forms
     {
         internal readonly List<Element> LogicalChildren = new List<Element>();
 
-        public Element Parent { get; set; }
+        public Element Parent { get; private set; }
 
         public IList<Effect> Effects { get; } = new List<Effect>();
-
-        public object FindByName(string name)
-        {
-            for (Element e = this; e != null; e = e.Parent)
-                if (NameScope.GetNameScope(e) is INameScope scope)
-                    return scope.FindByName(name);
-            return null;
-        }
 
         internal void AddLogical(Element child)
         {
@@ -54,6 +44,13 @@ namespace Xamarin.Forms
 
         protected virtual void OnParentSet()
         {
+        }
+
+        // The propertyChanged of a bindable property holding a child element.
+        internal static void ChildChanged(BindableObject bindable, object oldValue, object newValue)
+        {
+            ((Element)bindable).RemoveLogical((Element)oldValue);
+            ((Element)bindable).AddLogical((Element)newValue);
         }
 
         protected override void OnBindingContextChanged()
@@ -104,25 +101,18 @@ namespace Xamarin.Forms
         }
     }
 
-    public static class NameScopeExtensions
-    {
-        public static T FindByName<T>(this Element element, string name) => (T)element.FindByName(name);
-    }
-
     public class Effect
     {
         internal Effect()
         {
         }
-
-        public string ResolveId { get; internal set; }
     }
 
+    // No platform effect is resolved on the text screen.
     public class RoutingEffect : Effect
     {
         protected RoutingEffect(string effectId)
         {
-            ResolveId = effectId;
         }
     }
 
@@ -142,36 +132,27 @@ namespace Xamarin.Forms
         }
 
         public Type TargetType { get; }
-        public Style BasedOn { get; set; }
         public IList<Setter> Setters { get; } = new List<Setter>();
 
         internal void Apply(BindableObject target)
         {
-            BasedOn?.Apply(target);
             foreach (var setter in Setters)
                 target.SetValueCore(setter.Property, setter.Value, ValueSource.Style);
         }
     }
 
-    public sealed class ResourceDictionary : IEnumerable<KeyValuePair<string, object>>
+    public sealed class ResourceDictionary
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
         public ICollection<ResourceDictionary> MergedDictionaries { get; } = new List<ResourceDictionary>();
 
-        public object this[string key]
-        {
-            get => TryGetValue(key, out var value) ? value : throw new KeyNotFoundException($"The resource '{key}' is not present in the dictionary.");
-            set => values[key] = value;
-        }
+        public object this[string key] =>
+            TryGetValue(key, out var value) ? value : throw new KeyNotFoundException($"The resource '{key}' is not present in the dictionary.");
 
         public void Add(string key, object value) => values.Add(key, value);
 
         public void Add(Style implicitStyle) => values.Add(implicitStyle.TargetType.FullName, implicitStyle);
-
-        public void Add(ResourceDictionary mergedResourceDictionary) => MergedDictionaries.Add(mergedResourceDictionary);
-
-        public bool ContainsKey(string key) => TryGetValue(key, out _);
 
         public bool TryGetValue(string key, out object value)
         {
@@ -182,25 +163,14 @@ namespace Xamarin.Forms
                     return true;
             return false;
         }
-
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => values.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
 
 namespace Xamarin.Forms.Internals
 {
-    public interface INameScope
+    public class NameScope
     {
-        object FindByName(string name);
-        void RegisterName(string name, object scopedElement);
-        void UnregisterName(string name);
-    }
-
-    public class NameScope : INameScope
-    {
-        public static readonly BindableProperty NameScopeProperty = BindableProperty.CreateAttached("NameScope", typeof(INameScope), typeof(NameScope));
+        public static readonly BindableProperty NameScopeProperty = BindableProperty.Create("NameScope", typeof(NameScope), typeof(NameScope));
 
         readonly Dictionary<string, object> names = new Dictionary<string, object>();
 
@@ -213,10 +183,8 @@ namespace Xamarin.Forms.Internals
             names[name] = scopedElement;
         }
 
-        public void UnregisterName(string name) => names.Remove(name);
+        public static NameScope GetNameScope(BindableObject bindable) => (NameScope)bindable.GetValue(NameScopeProperty);
 
-        public static INameScope GetNameScope(BindableObject bindable) => (INameScope)bindable.GetValue(NameScopeProperty);
-
-        public static void SetNameScope(BindableObject bindable, INameScope value) => bindable.SetValue(NameScopeProperty, value);
+        public static void SetNameScope(BindableObject bindable, NameScope value) => bindable.SetValue(NameScopeProperty, value);
     }
 }

@@ -46,25 +46,17 @@ namespace Xamarin.Forms
         public GridLength Height { get; set; } = GridLength.Star;
     }
 
-    public sealed class ColumnDefinitionCollection : List<ColumnDefinition>
-    {
-    }
-
-    public sealed class RowDefinitionCollection : List<RowDefinition>
-    {
-    }
-
     public class Grid : Layout<View>
     {
-        public static readonly BindableProperty RowProperty = BindableProperty.CreateAttached("Row", typeof(int), typeof(Grid), 0);
-        public static readonly BindableProperty ColumnProperty = BindableProperty.CreateAttached("Column", typeof(int), typeof(Grid), 0);
+        public static readonly BindableProperty RowProperty = BindableProperty.Create("Row", typeof(int), typeof(Grid), 0);
+        public static readonly BindableProperty ColumnProperty = BindableProperty.Create("Column", typeof(int), typeof(Grid), 0);
         public static readonly BindableProperty RowSpacingProperty = BindableProperty.Create(nameof(RowSpacing), typeof(double), typeof(Grid), 6d);
         public static readonly BindableProperty ColumnSpacingProperty = BindableProperty.Create(nameof(ColumnSpacing), typeof(double), typeof(Grid), 6d);
 
         public double RowSpacing { get => (double)GetValue(RowSpacingProperty); set => SetValue(RowSpacingProperty, value); }
         public double ColumnSpacing { get => (double)GetValue(ColumnSpacingProperty); set => SetValue(ColumnSpacingProperty, value); }
-        public ColumnDefinitionCollection ColumnDefinitions { get; set; } = new ColumnDefinitionCollection();
-        public RowDefinitionCollection RowDefinitions { get; set; } = new RowDefinitionCollection();
+        public IList<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
+        public IList<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
 
         public static int GetRow(BindableObject bindable) => (int)bindable.GetValue(RowProperty);
         public static void SetRow(BindableObject bindable, int value) => bindable.SetValue(RowProperty, value);
@@ -76,9 +68,9 @@ namespace Xamarin.Forms
     {
         public const double AutoSize = -1;
 
-        public static readonly BindableProperty LayoutBoundsProperty = BindableProperty.CreateAttached("LayoutBounds", typeof(Rectangle), typeof(AbsoluteLayout),
+        public static readonly BindableProperty LayoutBoundsProperty = BindableProperty.Create("LayoutBounds", typeof(Rectangle), typeof(AbsoluteLayout),
             new Rectangle(0, 0, AutoSize, AutoSize));
-        public static readonly BindableProperty LayoutFlagsProperty = BindableProperty.CreateAttached("LayoutFlags", typeof(AbsoluteLayoutFlags), typeof(AbsoluteLayout),
+        public static readonly BindableProperty LayoutFlagsProperty = BindableProperty.Create("LayoutFlags", typeof(AbsoluteLayoutFlags), typeof(AbsoluteLayout),
             AbsoluteLayoutFlags.None);
 
         public static Rectangle GetLayoutBounds(BindableObject bindable) => (Rectangle)bindable.GetValue(LayoutBoundsProperty);
@@ -90,12 +82,7 @@ namespace Xamarin.Forms
     [ContentProperty("Content")]
     public class ContentView : Layout
     {
-        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentView),
-            propertyChanged: (b, o, n) =>
-            {
-                ((Element)b).RemoveLogical((Element)o);
-                ((Element)b).AddLogical((Element)n);
-            });
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentView), propertyChanged: ChildChanged);
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }

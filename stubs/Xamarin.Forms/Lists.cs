@@ -15,10 +15,6 @@ namespace Xamarin.Forms
             load = loadTemplate;
         }
 
-        public DataTemplate(Type type) : this(() => Activator.CreateInstance(type))
-        {
-        }
-
         public object CreateContent() => load();
     }
 
@@ -45,7 +41,6 @@ namespace Xamarin.Forms
 
     public enum ListViewCachingStrategy
     {
-        RetainElement = 0,
         RecycleElement = 1,
         RecycleElementAndDataTemplate = 3
     }
@@ -64,38 +59,26 @@ namespace Xamarin.Forms
 
     public enum ScrollToPosition
     {
-        MakeVisible,
-        Start,
-        Center,
-        End
+        Start
     }
 
     public class ItemTappedEventArgs : EventArgs
     {
-        public ItemTappedEventArgs(object group, object item)
+        public ItemTappedEventArgs(object item)
         {
-            Group = group;
             Item = item;
         }
 
-        public object Group { get; }
         public object Item { get; }
     }
 
     public class SelectedItemChangedEventArgs : EventArgs
     {
-        public SelectedItemChangedEventArgs(object selectedItem)
-        {
-            SelectedItem = selectedItem;
-        }
-
-        public object SelectedItem { get; }
     }
 
     // A row as shown: a group header or an item, with the cell built for it.
     internal sealed class ListRow
     {
-        public object Group;
         public object Item;
         public Cell Cell;
         public bool IsHeader;
@@ -129,8 +112,7 @@ namespace Xamarin.Forms
         public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create(nameof(SeparatorVisibility), typeof(SeparatorVisibility), typeof(ListView));
         public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create(nameof(SeparatorColor), typeof(Color), typeof(ListView), Color.Default);
         public static readonly BindableProperty SelectionModeProperty = BindableProperty.Create(nameof(SelectionMode), typeof(ListViewSelectionMode), typeof(ListView), ListViewSelectionMode.Single);
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource,
-            propertyChanged: (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n)));
+        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create(nameof(SelectedItem), typeof(object), typeof(ListView), null, BindingMode.OneWayToSource);
 
         public ListView()
         {
@@ -156,7 +138,6 @@ namespace Xamarin.Forms
         public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
 
         public event EventHandler<ItemTappedEventArgs> ItemTapped;
-        public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
         public void ScrollTo(object item, ScrollToPosition position, bool animated)
         {
@@ -195,7 +176,7 @@ namespace Xamarin.Forms
         {
             if (SelectionMode != ListViewSelectionMode.None)
                 SelectedItem = row.Item;
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(row.Group, row.Item));
+            ItemTapped?.Invoke(this, new ItemTappedEventArgs(row.Item));
         }
 
         void Invalidate()
@@ -230,24 +211,24 @@ namespace Xamarin.Forms
             {
                 if (!IsGroupingEnabled)
                 {
-                    Add(null, entry, ItemTemplate, false);
+                    Add(entry, ItemTemplate, false);
                     continue;
                 }
                 Watch(entry);
                 if (GroupHeaderTemplate != null)
-                    Add(entry, entry, GroupHeaderTemplate, true);
+                    Add(entry, GroupHeaderTemplate, true);
                 foreach (var item in (IEnumerable)entry)
-                    Add(entry, item, ItemTemplate, false);
+                    Add(item, ItemTemplate, false);
             }
         }
 
-        void Add(object group, object item, DataTemplate template, bool header)
+        void Add(object item, DataTemplate template, bool header)
         {
             var content = template?.CreateContent();
             var cell = content as Cell ?? new ViewCell { View = content as View ?? new Label { Text = item?.ToString() } };
             cell.BindingContext = item;
             AddLogical(cell);
-            rows.Add(new ListRow { Group = group, Item = item, Cell = cell, IsHeader = header });
+            rows.Add(new ListRow { Item = item, Cell = cell, IsHeader = header });
         }
     }
 

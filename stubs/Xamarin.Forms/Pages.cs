@@ -11,13 +11,10 @@ namespace Xamarin.Forms
     public interface INavigation
     {
         Task PushAsync(Page page);
-        Task PushAsync(Page page, bool animated);
         Task<Page> PopAsync();
-        Task<Page> PopAsync(bool animated);
         Task PushModalAsync(Page page);
         Task PushModalAsync(Page page, bool animated);
         Task<Page> PopModalAsync();
-        Task<Page> PopModalAsync(bool animated);
     }
 
     public class Page : VisualElement
@@ -57,14 +54,9 @@ namespace Xamarin.Forms
                 return;
             Appeared = false;
             Front?.SendDisappearing();
-            OnDisappearing();
         }
 
         protected virtual void OnAppearing()
-        {
-        }
-
-        protected virtual void OnDisappearing()
         {
         }
 
@@ -95,12 +87,7 @@ namespace Xamarin.Forms
     [ContentProperty("Content")]
     public class ContentPage : Page
     {
-        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPage),
-            propertyChanged: (b, o, n) =>
-            {
-                ((Element)b).RemoveLogical((Element)o);
-                ((Element)b).AddLogical((Element)n);
-            });
+        public static readonly BindableProperty ContentProperty = BindableProperty.Create(nameof(Content), typeof(View), typeof(ContentPage), propertyChanged: ChildChanged);
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
     }
@@ -109,14 +96,9 @@ namespace Xamarin.Forms
     {
         internal readonly List<Page> Stack = new List<Page>();
 
-        public static readonly BindableProperty TitleViewProperty = BindableProperty.CreateAttached("TitleView", typeof(View), typeof(NavigationPage),
-            propertyChanged: (b, o, n) =>
-            {
-                ((Element)b).RemoveLogical((Element)o);
-                ((Element)b).AddLogical((Element)n);
-            });
-        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
+        public static readonly BindableProperty TitleViewProperty = BindableProperty.Create("TitleView", typeof(View), typeof(NavigationPage), propertyChanged: ChildChanged);
+        public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.Create("HasNavigationBar", typeof(bool), typeof(NavigationPage), true);
+        public static readonly BindableProperty HasBackButtonProperty = BindableProperty.Create("HasBackButton", typeof(bool), typeof(NavigationPage), true);
 
         public NavigationPage()
         {
@@ -128,7 +110,6 @@ namespace Xamarin.Forms
         }
 
         public Page CurrentPage => Stack.LastOrDefault();
-        public Page RootPage => Stack.FirstOrDefault();
 
         internal override Page Front => CurrentPage;
 
@@ -136,20 +117,7 @@ namespace Xamarin.Forms
         public static void SetTitleView(BindableObject bindable, View value) => bindable.SetValue(TitleViewProperty, value);
         public static bool GetHasNavigationBar(BindableObject bindable) => (bool)bindable.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject bindable, bool value) => bindable.SetValue(HasNavigationBarProperty, value);
-        public static bool GetHasBackButton(BindableObject bindable) => (bool)bindable.GetValue(HasBackButtonProperty);
         public static void SetHasBackButton(BindableObject bindable, bool value) => bindable.SetValue(HasBackButtonProperty, value);
-
-        public Task PushAsync(Page page) => PushAsync(page, true);
-
-        public Task PushAsync(Page page, bool animated)
-        {
-            Push(page);
-            return Task.CompletedTask;
-        }
-
-        public Task<Page> PopAsync() => PopAsync(true);
-
-        public Task<Page> PopAsync(bool animated) => Task.FromResult(Pop());
 
         internal void Push(Page page)
         {
@@ -222,12 +190,8 @@ namespace Xamarin.Forms
                     old?.SendDisappearing();
                     value?.SendAppearing();
                 }
-                OnPropertyChanged();
-                CurrentPageChanged?.Invoke(this, EventArgs.Empty);
             }
         }
-
-        public event EventHandler CurrentPageChanged;
 
         internal override Page Front => CurrentPage;
 
@@ -257,10 +221,13 @@ namespace Xamarin.Forms
             }
         }
 
-        public Task PushAsync(Page page) => PushAsync(page, true);
-        public Task PushAsync(Page page, bool animated) => NavigationPage.PushAsync(page, animated);
-        public Task<Page> PopAsync() => PopAsync(true);
-        public Task<Page> PopAsync(bool animated) => NavigationPage.PopAsync(animated);
+        public Task PushAsync(Page page)
+        {
+            NavigationPage.Push(page);
+            return Task.CompletedTask;
+        }
+
+        public Task<Page> PopAsync() => Task.FromResult(NavigationPage.Pop());
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);
 
         public Task PushModalAsync(Page page, bool animated)
@@ -269,8 +236,7 @@ namespace Xamarin.Forms
             return Task.CompletedTask;
         }
 
-        public Task<Page> PopModalAsync() => PopModalAsync(true);
-        public Task<Page> PopModalAsync(bool animated) => Task.FromResult(Application.Current.PopModal());
+        public Task<Page> PopModalAsync() => Task.FromResult(Application.Current.PopModal());
     }
 
     public class Application : Element
@@ -286,7 +252,7 @@ namespace Xamarin.Forms
             Current = this;
         }
 
-        public static Application Current { get; set; }
+        public static Application Current { get; private set; }
 
         public Page MainPage
         {
@@ -308,11 +274,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public ResourceDictionary Resources
-        {
-            get => resources ?? (resources = new ResourceDictionary());
-            set => resources = value;
-        }
+        public ResourceDictionary Resources => resources ?? (resources = new ResourceDictionary());
 
         internal ResourceDictionary ResourcesOrNull => resources;
 
@@ -433,16 +395,15 @@ namespace Xamarin.Forms.PlatformConfiguration.AndroidSpecific
 
     public enum ToolbarPlacement
     {
-        Default,
         Top,
         Bottom
     }
 
     public static class TabbedPage
     {
-        public static readonly BindableProperty IsSwipePagingEnabledProperty = BindableProperty.CreateAttached("IsSwipePagingEnabled", typeof(bool), typeof(TabbedPage), true);
-        public static readonly BindableProperty IsSmoothScrollEnabledProperty = BindableProperty.CreateAttached("IsSmoothScrollEnabled", typeof(bool), typeof(TabbedPage), true);
-        public static readonly BindableProperty ToolbarPlacementProperty = BindableProperty.CreateAttached("ToolbarPlacement", typeof(ToolbarPlacement), typeof(TabbedPage), ToolbarPlacement.Top);
+        public static readonly BindableProperty IsSwipePagingEnabledProperty = BindableProperty.Create("IsSwipePagingEnabled", typeof(bool), typeof(TabbedPage), true);
+        public static readonly BindableProperty IsSmoothScrollEnabledProperty = BindableProperty.Create("IsSmoothScrollEnabled", typeof(bool), typeof(TabbedPage), true);
+        public static readonly BindableProperty ToolbarPlacementProperty = BindableProperty.Create("ToolbarPlacement", typeof(ToolbarPlacement), typeof(TabbedPage), ToolbarPlacement.Top);
 
         public static IPlatformElementConfiguration<Android, FormsTabbedPage> SetToolbarPlacement(this IPlatformElementConfiguration<Android, FormsTabbedPage> config, ToolbarPlacement value)
         {

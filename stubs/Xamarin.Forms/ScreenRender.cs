@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 
 namespace Xamarin.Forms
 {
@@ -217,7 +216,7 @@ namespace Xamarin.Forms
         {
             if (source is StreamImageSource stream && stream.Length == null)
             {
-                using (var s = stream.Stream(CancellationToken.None).Result)
+                using (var s = stream.Stream())
                 {
                     var copy = new MemoryStream();
                     s?.CopyTo(copy);

@@ -3,8 +3,6 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Xamarin.Forms
 {
@@ -20,10 +18,6 @@ namespace Xamarin.Forms
             B = Clamp(b);
             A = Clamp(a);
             set = true;
-        }
-
-        public Color(double r, double g, double b) : this(r, g, b, 1)
-        {
         }
 
         public double R { get; }
@@ -48,7 +42,7 @@ namespace Xamarin.Forms
 
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
 
-        public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
+        static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
 
         public static Color FromHex(string hex)
         {
@@ -139,8 +133,7 @@ namespace Xamarin.Forms
     public enum GridUnitType
     {
         Absolute,
-        Star,
-        Auto
+        Star
     }
 
     [TypeConverter(typeof(GridLengthTypeConverter))]
@@ -159,10 +152,7 @@ namespace Xamarin.Forms
         public double Value { get; }
         public GridUnitType GridUnitType { get; }
 
-        public static readonly GridLength Auto = new GridLength(1, GridUnitType.Auto);
         public static readonly GridLength Star = new GridLength(1, GridUnitType.Star);
-
-        public static implicit operator GridLength(double absoluteValue) => new GridLength(absoluteValue);
     }
 
     [TypeConverter(typeof(RectangleTypeConverter))]
@@ -182,26 +172,11 @@ namespace Xamarin.Forms
         public double Height { get; }
     }
 
-    public enum NamedSize
-    {
-        Default,
-        Micro,
-        Small,
-        Medium,
-        Large,
-        Body,
-        Header,
-        Title,
-        Subtitle,
-        Caption
-    }
-
     [Flags]
     public enum FontAttributes
     {
         None = 0,
-        Bold = 1,
-        Italic = 2
+        Bold = 1
     }
 
     [TypeConverter(typeof(FontTypeConverter))]
@@ -237,9 +212,7 @@ namespace Xamarin.Forms
         Default,
         Done,
         Go,
-        Next,
-        Search,
-        Send
+        Next
     }
 
     public enum TextAlignment
@@ -251,26 +224,21 @@ namespace Xamarin.Forms
 
     public enum LineBreakMode
     {
-        NoWrap,
         WordWrap,
         CharacterWrap,
-        HeadTruncation,
-        TailTruncation,
-        MiddleTruncation
+        TailTruncation
     }
 
     [Flags]
     public enum TextDecorations
     {
         None = 0,
-        Underline = 1,
-        Strikethrough = 2
+        Underline = 1
     }
 
     public enum Aspect
     {
         AspectFit,
-        AspectFill,
         Fill
     }
 
@@ -284,12 +252,7 @@ namespace Xamarin.Forms
     public enum AbsoluteLayoutFlags
     {
         None = 0,
-        XProportional = 1,
-        YProportional = 2,
-        WidthProportional = 4,
-        HeightProportional = 8,
         PositionProportional = 3,
-        SizeProportional = 12,
         All = ~0
     }
 
@@ -297,45 +260,23 @@ namespace Xamarin.Forms
     public enum SwipeDirection
     {
         Right = 1,
-        Left = 2,
-        Up = 4,
-        Down = 8
+        Left = 2
     }
 
+    // The screen is an Android device.
     public class OnPlatform<T>
     {
-        T android;
-        bool hasAndroid;
-
-        public T Android
-        {
-            get => android;
-            set
-            {
-                android = value;
-                hasAndroid = true;
-            }
-        }
-
+        public T Android { get; set; }
         public T iOS { get; set; }
 
-        public static implicit operator T(OnPlatform<T> onPlatform) =>
-            Device.RuntimePlatform == Device.Android && onPlatform.hasAndroid ? onPlatform.android : default(T);
+        public static implicit operator T(OnPlatform<T> onPlatform) => onPlatform.Android;
     }
 
+    // Animations complete at once, so an easing is only named.
     public sealed class Easing
     {
-        readonly Func<double, double> ease;
-
-        public Easing(Func<double, double> easingFunc)
-        {
-            ease = easingFunc;
-        }
-
-        public double Ease(double v) => ease(v);
-
-        public static readonly Easing Linear = new Easing(x => x);
-        public static readonly Easing CubicInOut = new Easing(x => x < 0.5 ? 4 * x * x * x : 1 - Math.Pow(-2 * x + 2, 3) / 2);
+        public static readonly Easing Linear = new Easing();
+        public static readonly Easing CubicInOut = new Easing();
     }
 
     [TypeConverter(typeof(ImageSourceConverter))]
@@ -345,18 +286,16 @@ namespace Xamarin.Forms
 
         public static ImageSource FromUri(Uri uri) => new UriImageSource { Uri = uri };
 
-        public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = _ => Task.FromResult(stream()) };
+        public static ImageSource FromStream(Func<Stream> stream) => new StreamImageSource { Stream = stream };
 
         public static ImageSource FromResource(string resource)
         {
             var assembly = Assembly.GetCallingAssembly();
-            return new StreamImageSource { Stream = _ => Task.FromResult(assembly.GetManifestResourceStream(resource)) };
+            return new StreamImageSource { Stream = () => assembly.GetManifestResourceStream(resource) };
         }
 
         public static implicit operator ImageSource(string source) =>
             Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
-
-        public static implicit operator ImageSource(Uri uri) => FromUri(uri);
     }
 
     public sealed class FileImageSource : ImageSource
@@ -369,15 +308,15 @@ namespace Xamarin.Forms
     public sealed class UriImageSource : ImageSource
     {
         public Uri Uri { get; set; }
-        public bool CachingEnabled { get; set; } = true;
-        public TimeSpan CacheValidity { get; set; } = TimeSpan.FromDays(1);
+        public bool CachingEnabled { get; set; }
+        public TimeSpan CacheValidity { get; set; }
 
         public override string ToString() => Uri?.ToString();
     }
 
     public sealed class StreamImageSource : ImageSource
     {
-        public Func<CancellationToken, Task<Stream>> Stream { get; set; }
+        internal Func<Stream> Stream { get; set; }
 
         internal long? Length { get; set; }
 

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
-using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
@@ -20,8 +19,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create(nameof(TranslationX), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationYProperty = BindableProperty.Create(nameof(TranslationY), typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create(nameof(Scale), typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty StyleProperty = BindableProperty.Create(nameof(Style), typeof(Style), typeof(VisualElement),
-            propertyChanged: (b, o, n) => ((Style)n)?.Apply(b));
 
         public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
         public bool IsEnabled { get => (bool)GetValue(IsEnabledProperty); set => SetValue(IsEnabledProperty, value); }
@@ -31,13 +28,8 @@ namespace Xamarin.Forms
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
         public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
         public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public Style Style { get => (Style)GetValue(StyleProperty); set => SetValue(StyleProperty, value); }
 
-        public ResourceDictionary Resources
-        {
-            get => resources ?? (resources = new ResourceDictionary());
-            set => resources = value;
-        }
+        public ResourceDictionary Resources => resources ?? (resources = new ResourceDictionary());
 
         // The element holding the input focus (one per app).
         internal static VisualElement FocusedElement { get; set; }
@@ -55,7 +47,7 @@ namespace Xamarin.Forms
                 return true;
             FocusedElement?.Unfocus();
             FocusedElement = this;
-            Focused?.Invoke(this, new FocusEventArgs(this, true));
+            Focused?.Invoke(this, new FocusEventArgs());
             return true;
         }
 
@@ -64,7 +56,7 @@ namespace Xamarin.Forms
             if (FocusedElement != this)
                 return;
             FocusedElement = null;
-            Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+            Unfocused?.Invoke(this, new FocusEventArgs());
         }
 
         // Implicit styles: the first Style keyed by this element's type, looked up from the element outward to the application.
@@ -94,14 +86,6 @@ namespace Xamarin.Forms
 
     public class FocusEventArgs : EventArgs
     {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused)
-        {
-            VisualElement = visualElement;
-            IsFocused = isFocused;
-        }
-
-        public VisualElement VisualElement { get; }
-        public bool IsFocused { get; }
     }
 
     public class View : VisualElement
@@ -129,43 +113,20 @@ namespace Xamarin.Forms
     {
     }
 
-    public sealed class TappedEventArgs : EventArgs
-    {
-        public TappedEventArgs(object parameter)
-        {
-            Parameter = parameter;
-        }
-
-        public object Parameter { get; }
-    }
-
     public sealed class TapGestureRecognizer : GestureRecognizer
     {
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(TapGestureRecognizer));
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(TapGestureRecognizer));
-
-        public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
-        public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-
         public event EventHandler Tapped;
 
-        internal void SendTapped(View sender)
-        {
-            if (Command?.CanExecute(CommandParameter) == true)
-                Command.Execute(CommandParameter);
-            Tapped?.Invoke(sender, new TappedEventArgs(CommandParameter));
-        }
+        internal void SendTapped(View sender) => Tapped?.Invoke(sender, EventArgs.Empty);
     }
 
     public class SwipedEventArgs : EventArgs
     {
-        public SwipedEventArgs(object parameter, SwipeDirection direction)
+        public SwipedEventArgs(SwipeDirection direction)
         {
-            Parameter = parameter;
             Direction = direction;
         }
 
-        public object Parameter { get; }
         public SwipeDirection Direction { get; }
     }
 
@@ -179,7 +140,7 @@ namespace Xamarin.Forms
         {
             if (!Direction.HasFlag(direction))
                 return false;
-            Swiped?.Invoke(sender, new SwipedEventArgs(null, direction));
+            Swiped?.Invoke(sender, new SwipedEventArgs(direction));
             return true;
         }
     }

@@ -16,7 +16,6 @@ namespace XamlG
     {
         const string Forms = "http://xamarin.com/schemas/2014/forms";
         const string X = "http://schemas.microsoft.com/winfx/2009/xaml";
-        const string Mc = "http://schemas.openxmlformats.org/markup-compatibility/2006";
 
         static readonly DiagnosticDescriptor Bad = new DiagnosticDescriptor("XG0001", "XAML error", "{0}", "XamlG",
             DiagnosticSeverity.Error, true);
@@ -97,22 +96,16 @@ namespace XamlG
             spc.AddSource(rel.Replace('/', '_') + ".g.cs", SourceText.From(sb.ToString(), Encoding.UTF8));
         }
 
-        // Elements with x:Name that are fields of the page: not inside templates, not design-time only.
+        // Elements with x:Name that are fields of the page: not inside templates.
         static IEnumerable<XElement> Named(XElement e)
         {
-            if (Ignorable(e, e.Name.NamespaceName) || e.Name.LocalName == "DataTemplate" || e.Name.LocalName == "ControlTemplate")
+            if (e.Name.LocalName == "DataTemplate")
                 yield break;
             if (e.Attribute(XName.Get("Name", X)) != null)
                 yield return e;
             foreach (var c in e.Elements())
                 foreach (var n in Named(c))
                     yield return n;
-        }
-
-        static bool Ignorable(XElement e, string ns)
-        {
-            var ignorable = (string)e.AncestorsAndSelf().Select(a => a.Attribute(XName.Get("Ignorable", Mc))).LastOrDefault(a => a != null);
-            return ns == Mc || ignorable != null && ignorable.Split(' ').Any(p => e.GetNamespaceOfPrefix(p)?.NamespaceName == ns);
         }
 
         static string TypeOf(XElement e)

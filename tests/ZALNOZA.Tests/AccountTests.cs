@@ -63,9 +63,9 @@ namespace ZALNOZA.Tests
         }
 
         [Fact]
-        public void ConfirmedCartAndSavedCustomOrderShowUnderTodaysDate()
+        public void ConfirmedCartShowsUnderTodaysDate()
         {
-            using var app = OnAccount(s => s.Customers[0].Cart.Add(new CartLine { BillNo = 1, Code = "P2102", Qty = 2, Rate = 1199, Remarks = "", Date = DateTime.Today }));
+            using var app = OnAccount(s => CatalogueTests.InCart(s, 1, "P2102", 2));
             string today = DateTime.Today.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture);
             app.Tap("img cart.png");
             app.Tap("Checkout");
@@ -75,21 +75,6 @@ namespace ZALNOZA.Tests
             app.Shows("ORDER DATE : " + today, "NO. OF ITEMS : 2", "TOTAL AMOUNT : ₹2,398.00");
             app.Tap(today);
             app.Shows("Wooden Table Lamp", "Code : P2102", "Quantity: 2", "Pending {color #F58121}");
-            app.Screen.Back();
-            app.Screen.Back();
-            app.Screen.Tab("More");
-            app.Tap("Custom Orders");
-            app.Type("Product Name", "Brass Diya Set");
-            app.Type("Quantity", "25");
-            app.Tap("Save Order");
-            app.Screen.Back();
-            app.Screen.Tab("Account");
-            app.Tap("Custom Order Booking");
-            app.Shows("| Custom Order Booking |", "ORDER DATE : " + today, "NO. OF ITEMS : 25", "ORDER DATE : 25 Nov 2026");
-            app.Tap(today);
-            app.Shows("Brass Diya Set", "Quantity: 25", "Pending");
-            Assert.DoesNotContain("Code :", app.Text);
-            Assert.Equal("Brass Diya Set", app.Customer.CustomOrders.Last().Name);
         }
 
         [Fact]
@@ -129,7 +114,7 @@ namespace ZALNOZA.Tests
         [Fact]
         public void RebookChecksTheProductAndTheQuantity()
         {
-            using var app = OnAccount(s => s.Customers[0].Cart.Add(new CartLine { BillNo = 1, Code = "P1001", Qty = 1, Rate = 1250, Remarks = "", Date = DateTime.Today }));
+            using var app = OnAccount(s => CatalogueTests.InCart(s, 1, "P1001", 1));
             OpenDispatch(app, "DS-101");
             OpenRebook(app, "Pressure Cooker 3 Litre");
             app.Toasted("Item already exists in the cart. Kindly go to your cart and modify the quantity instead");

@@ -10,7 +10,7 @@ namespace ZALNOZA.Tests
     // Issue 7: catalogue, product details, product images, cart, search tab, new arrivals tab.
     public class CatalogueTests
     {
-        static void InCart(ServerState s, int billNo, string code, int qty, string remarks = "") =>
+        internal static void InCart(ServerState s, int billNo, string code, int qty, string remarks = "") =>
             s.FindByDevice("demo-device").Cart.Add(new CartLine { BillNo = billNo, Code = code, Qty = qty, Rate = s.FindProduct(code).Rate, Remarks = remarks, Date = DateTime.Today });
 
         // Home > Kitchenware > Cookware > Pressure Cookers > the product.

@@ -40,7 +40,7 @@ namespace ZALNOZA.Tests
         [Fact]
         public void MoreShowsPictureVersionMenuAndMyCartOpensTheCart()
         {
-            using var app = OnMore(s => s.Customers[0].Cart.Add(new CartLine { BillNo = 1, Code = "P1101", Qty = 12, Rate = 690, Remarks = "", Date = DateTime.Today }));
+            using var app = OnMore(s => CatalogueTests.InCart(s, 1, "P1101", 12));
             app.Shows("[img noimg.png]", "Version : 5", "About Us", "Custom Orders", "Contact", "Share this App", "Feedback", "Terms & Condition", "[img cart.png] 1");
             app.Tap("My Cart");
             app.Shows("Non-Stick Frying Pan 24 cm", "P1101");
@@ -139,8 +139,11 @@ namespace ZALNOZA.Tests
             app.Screen.Back();
             app.Screen.Tab("Account");
             app.Tap("Custom Order Booking");
-            app.Tap(DateTime.Today.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture));
-            app.Shows("Order No.: " + order.Vch, "Brass Diya Set", "Quantity: 25", "images/custom/" + order.Vch + ".jpg");
+            string today = DateTime.Today.ToString("dd MMM yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            app.Shows("| Custom Order Booking |", "ORDER DATE : " + today, "NO. OF ITEMS : 25", "ORDER DATE : 25 Nov 2026");
+            app.Tap(today);
+            app.Shows("Order No.: " + order.Vch, "Brass Diya Set", "Quantity: 25", "Pending", "images/custom/" + order.Vch + ".jpg");
+            Assert.DoesNotContain("Code :", app.Text);
         }
 
         [Fact]

@@ -32,7 +32,6 @@ namespace Plugin.PushNotification
                 if (served != Screen.Current)
                 {
                     // a new screen is a new start of the app: the earlier app's handlers go
-
                     served = Screen.Current;
                     tokenRefresh = null;
                     Device.BeginInvokeOnMainThread(() => tokenRefresh?.Invoke(this, new PushNotificationTokenEventArgs(token)));

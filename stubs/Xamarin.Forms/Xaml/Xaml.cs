@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.Forms.Xaml: the public face of XAML loading (attributes, the parse error, LoadFromXaml).
 using System;
-using System.Runtime.CompilerServices;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -8,30 +7,24 @@ namespace Xamarin.Forms.Xaml
 {
     public enum XamlCompilationOptions
     {
-        Skip = 1,
-        Compile = 2
+        Compile
     }
 
+    // Markers only: every XAML is loaded at InitializeComponent.
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Module | AttributeTargets.Class, AllowMultiple = true)]
     public sealed class XamlCompilationAttribute : Attribute
     {
         public XamlCompilationAttribute(XamlCompilationOptions xamlCompilationOptions)
         {
-            XamlCompilationOptions = xamlCompilationOptions;
         }
-
-        public XamlCompilationOptions XamlCompilationOptions { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class XamlFilePathAttribute : Attribute
     {
-        public XamlFilePathAttribute([CallerFilePath] string filePath = "")
+        public XamlFilePathAttribute(string filePath)
         {
-            FilePath = filePath;
         }
-
-        public string FilePath { get; }
     }
 
     public interface IMarkupExtension
@@ -44,12 +37,7 @@ namespace Xamarin.Forms.Xaml
         public XamlParseException(string message, string file, int line, Exception innerException = null)
             : base($"{file}({line}): {message}", innerException)
         {
-            File = file;
-            Line = line;
         }
-
-        public string File { get; }
-        public int Line { get; }
     }
 
     public static class Extensions

@@ -22,11 +22,11 @@ namespace Xamarin.Forms.Xaml
         readonly object root;
         readonly string file;
         readonly List<object> stack;       // the objects being built, outermost first (resource lookup)
-        readonly List<INameScope> scopes;  // name scopes, innermost last (x:Name, x:Reference)
+        readonly List<NameScope> scopes;   // name scopes, innermost last (x:Name, x:Reference)
         readonly List<Action> pending = new List<Action>();  // attributes naming an element further on (x:Reference)
         bool finishing;
 
-        XamlBuilder(object root, string file, List<object> stack, List<INameScope> scopes)
+        XamlBuilder(object root, string file, List<object> stack, List<NameScope> scopes)
         {
             this.root = root;
             this.file = file;
@@ -36,7 +36,7 @@ namespace Xamarin.Forms.Xaml
 
         public static void Load(object root, string file, XElement e)
         {
-            var b = new XamlBuilder(root, file, new List<object>(), new List<INameScope>());
+            var b = new XamlBuilder(root, file, new List<object>(), new List<NameScope>());
             try
             {
                 if (!b.TypeOf(e).IsInstanceOfType(root))
@@ -69,7 +69,7 @@ namespace Xamarin.Forms.Xaml
                 {
                     if (e.Attributes().Any(a => !a.IsNamespaceDeclaration && a.Name.Namespace != X))
                         throw Error(e, $"<{e.Name.LocalName}> with text takes no attributes");
-                    return Convert(text, type, null, e);
+                    return Convert(text, type, e);
                 }
                 var used = new HashSet<string>();
                 var obj = Create(type, e, used);
@@ -95,7 +95,7 @@ namespace Xamarin.Forms.Xaml
                     a.Name.Namespace == XNamespace.None && string.Equals(a.Name.LocalName, p.Name, StringComparison.OrdinalIgnoreCase))).ToList();
                 if (attrs.All(a => a != null))
                 {
-                    var values = ps.Select((p, i) => ConvertTo(Value(attrs[i]), p.ParameterType, null, attrs[i].Parent)).ToArray();
+                    var values = ps.Select((p, i) => ConvertTo(Value(attrs[i]), p.ParameterType, attrs[i].Parent)).ToArray();
                     used.UnionWith(attrs.Select(a => a.Name.LocalName));
                     return ctor.Invoke(values);
                 }
@@ -115,7 +115,7 @@ namespace Xamarin.Forms.Xaml
                     scopes[scopes.Count - 1].RegisterName(name, obj);
                 foreach (var a in e.Attributes())
                 {
-                    if (a.IsNamespaceDeclaration || used.Contains(a.Name.LocalName) || a.Name.Namespace != XNamespace.None && Ignored(e, a.Name.NamespaceName))
+                    if (a.IsNamespaceDeclaration || used.Contains(a.Name.LocalName) || a.Name.Namespace == Mc)
                         continue;
                     if (a.Name.Namespace == X)
                     {
@@ -128,7 +128,7 @@ namespace Xamarin.Forms.Xaml
                 var content = new List<XElement>();
                 foreach (var c in e.Elements())
                 {
-                    if (c.Name == XName.Get("Arguments", X) || Ignored(c, c.Name.NamespaceName))
+                    if (c.Name == XName.Get("Arguments", X))
                         continue;
                     var local = c.Name.LocalName;
                     var dot = local.IndexOf('.');
@@ -140,7 +140,7 @@ namespace Xamarin.Forms.Xaml
                     if (c.Attributes().Any(a => !a.IsNamespaceDeclaration))
                         throw Error(c, $"property element <{local}> takes no attributes");
                     var owner = ResolveType(c.Name.NamespaceName, local.Substring(0, dot), c);
-                    Place(obj, owner, local.Substring(dot + 1), c.Elements().Where(k => !Ignored(k, k.Name.NamespaceName)).ToList(), Text(c), c);
+                    Place(obj, owner, local.Substring(dot + 1), c.Elements().ToList(), Text(c), c);
                 }
                 var text = Text(e);
                 if (content.Count == 0 && text == null)
@@ -167,17 +167,8 @@ namespace Xamarin.Forms.Xaml
                 return;
             var pi = owner.IsInstanceOfType(obj) ? FindProperty(owner, name) : null;
             var current = pi != null && pi.CanRead ? pi.GetValue(obj) : null;
-            if (IsCollection(current) && text == null && children.Count > 0)
+            if (IsCollection(current) && text == null)
             {
-                if (children.Count == 1 && pi.SetMethod != null && pi.SetMethod.IsPublic)
-                {
-                    var value = Build(children[0]);
-                    if (pi.PropertyType.IsInstanceOfType(value))
-                        Set(obj, owner, name, value, at);
-                    else
-                        Add(current, value, children[0]);
-                    return;
-                }
                 foreach (var c in children)
                     Add(current, Build(c), c);
                 return;
@@ -249,7 +240,7 @@ namespace Xamarin.Forms.Xaml
             }
             var pi = own ? FindProperty(owner, name) : null;
             var bp = owner.GetField(name + "Property", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
-            if (value is BindingBase binding)
+            if (value is Binding binding)
             {
                 if (bp == null)
                     throw Error(at, $"{owner.Name}.{name} is not a bindable property");
@@ -259,34 +250,33 @@ namespace Xamarin.Forms.Xaml
             {
                 if (setter.Property == null)
                     throw Error(at, "Setter.Value comes before Setter.Property");
-                setter.Value = ConvertTo(value, setter.Property.ReturnType, null, at);
+                setter.Value = ConvertTo(value, setter.Property.ReturnType, at);
             }
             else if (pi != null && pi.SetMethod != null && pi.SetMethod.IsPublic)
-                pi.SetValue(obj, ConvertTo(value, pi.PropertyType, pi, at));
+                pi.SetValue(obj, ConvertTo(value, pi.PropertyType, at));
             else if (bp != null)
-                ((BindableObject)obj).SetValue(bp, ConvertTo(value, bp.ReturnType,
-                    (MemberInfo)pi ?? owner.GetMethod("Get" + name, BindingFlags.Public | BindingFlags.Static), at));
+                ((BindableObject)obj).SetValue(bp, ConvertTo(value, bp.ReturnType, at));
             else
                 throw Error(at, $"{owner.Name} has no settable property or event {name}");
         }
 
-        object ConvertTo(object value, Type type, MemberInfo member, XElement at)
+        object ConvertTo(object value, Type type, XElement at)
         {
             if (value == null)
                 return type.IsValueType ? Activator.CreateInstance(type) : null;
             if (value is string s && type != typeof(string) && type != typeof(object))
-                return Convert(s, type, member, at);
+                return Convert(s, type, at);
             if (!type.IsInstanceOfType(value))
                 throw Error(at, $"a {value.GetType().Name} cannot be given to a {type.Name}");
             return value;
         }
 
-        object Convert(string s, Type type, MemberInfo member, XElement at)
+        object Convert(string s, Type type, XElement at)
         {
             var u = Nullable.GetUnderlyingType(type) ?? type;
-            var converter = ConverterOf(member) ?? ConverterOf(u);
+            var converter = TypeConverter.Of(u);
             if (converter != null)
-                return converter.GetType().GetMethod("ConvertFromInvariantString", new[] { typeof(string) }).Invoke(converter, new object[] { s });
+                return converter.ConvertFromInvariantString(s);
             if (u == typeof(Type))
                 return ResolveName(s, at);
             if (u == typeof(BindableProperty))
@@ -297,28 +287,7 @@ namespace Xamarin.Forms.Xaml
                 return TimeSpan.Parse(s, CultureInfo.InvariantCulture);
             if (typeof(IConvertible).IsAssignableFrom(u))
                 return System.Convert.ChangeType(s, u, CultureInfo.InvariantCulture);
-            var f = u.GetField(s.Trim(), BindingFlags.Public | BindingFlags.Static);
-            if (f != null && u.IsAssignableFrom(f.FieldType))
-                return f.GetValue(null);
-            var p = u.GetProperty(s.Trim(), BindingFlags.Public | BindingFlags.Static);
-            if (p != null && u.IsAssignableFrom(p.PropertyType))
-                return p.GetValue(null);
             throw Error(at, $"'{s}' cannot be converted to {type.Name}");
-        }
-
-        // The converter named by a [TypeConverter] on the member or on the type (or one of its bases).
-        static object ConverterOf(MemberInfo member)
-        {
-            for (var m = member; m != null; m = (m as Type)?.BaseType)
-            {
-                var a = m.GetCustomAttributesData().FirstOrDefault(d => d.AttributeType.Name == "TypeConverterAttribute");
-                if (a == null)
-                    continue;
-                var arg = a.ConstructorArguments[0].Value;
-                var type = arg as Type ?? Type.GetType((string)arg) ?? m.Module.Assembly.GetType((string)arg, true);
-                return Activator.CreateInstance(type);
-            }
-            return null;
         }
 
         BindableProperty SetterProperty(string s, XElement at)
@@ -332,7 +301,7 @@ namespace Xamarin.Forms.Xaml
 
         object Template(XElement e)
         {
-            var content = e.Elements().Where(c => !Ignored(c, c.Name.NamespaceName)).ToList();
+            var content = e.Elements().ToList();
             if (content.Count != 1 || e.Attributes().Any(a => !a.IsNamespaceDeclaration && a.Name.Namespace != X))
                 throw Error(e, "a DataTemplate holds exactly one element and no attributes");
             var outer = stack.ToList();
@@ -371,15 +340,13 @@ namespace Xamarin.Forms.Xaml
                 if (on.Attribute("Platform").Value.Split(',').Any(p => p.Trim() == platform))
                     chosen = on.Attribute("Value");
             }
-            return ConvertTo(chosen == null ? null : Value(chosen), type, null, e);
+            return ConvertTo(chosen == null ? null : Value(chosen), type, e);
         }
 
         // An attribute's value: a markup extension's result or the text.
         object Value(XAttribute a)
         {
             var s = a.Value;
-            if (s.StartsWith("{}"))
-                return s.Substring(2);
             if (!s.StartsWith("{"))
                 return s;
             var i = 0;
@@ -444,7 +411,7 @@ namespace Xamarin.Forms.Xaml
             {
                 var quote = s[i++];
                 for (; i < s.Length && s[i] != quote; i++)
-                    sb.Append(s[i] == '\\' && i + 1 < s.Length ? s[++i] : s[i]);
+                    sb.Append(s[i]);
                 if (i++ >= s.Length)
                     throw Error(at, $"unclosed quote in '{s}'");
                 return sb.ToString();
@@ -479,7 +446,7 @@ namespace Xamarin.Forms.Xaml
             {
                 case "Binding":
                     result = new Binding((string)Arg("Path", true) ?? ".",
-                        (BindingMode)ConvertTo(Arg("Mode"), typeof(BindingMode), null, at),
+                        (BindingMode)ConvertTo(Arg("Mode"), typeof(BindingMode), at),
                         (IValueConverter)Arg("Converter"), Arg("ConverterParameter"), (string)Arg("StringFormat"), Arg("Source"));
                     break;
                 case "StaticResource":
@@ -584,20 +551,6 @@ namespace Xamarin.Forms.Xaml
         {
             var text = string.Concat(e.Nodes().OfType<XText>().Select(t => t.Value)).Trim();
             return text.Length == 0 ? null : text;
-        }
-
-        // mc:Ignorable prefixes (design-time d: attributes and elements) and the mc namespace itself.
-        static bool Ignored(XElement e, string ns)
-        {
-            if (ns == Mc)
-                return true;
-            foreach (var a in e.AncestorsAndSelf())
-            {
-                var ignorable = (string)a.Attribute(XName.Get("Ignorable", Mc));
-                if (ignorable != null && ignorable.Split(' ').Any(p => a.GetNamespaceOfPrefix(p)?.NamespaceName == ns))
-                    return true;
-            }
-            return false;
         }
 
         void Finish()
