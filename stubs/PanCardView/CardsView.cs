@@ -21,7 +21,18 @@ namespace PanCardView
 
         static void Show(BindableObject b, object o, object n) => ((CardsView)b).Show();
 
-        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(CardsView), propertyChanged: Show);
+        // A new list keeps the position within it: none selected when it is empty, else moved onto it.
+        static void SourceChanged(BindableObject b, object o, object n)
+        {
+            var view = (CardsView)b;
+            int count = view.ItemsCount, index = count == 0 ? -1 : System.Math.Max(0, System.Math.Min(view.SelectedIndex, count - 1));
+            if (index == view.SelectedIndex)
+                view.Show();
+            else
+                view.SelectedIndex = index;
+        }
+
+        public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource), typeof(IEnumerable), typeof(CardsView), propertyChanged: SourceChanged);
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.Create(nameof(ItemTemplate), typeof(DataTemplate), typeof(CardsView), propertyChanged: Show);
         public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create(nameof(SelectedIndex), typeof(int), typeof(CardsView), 0, BindingMode.TwoWay, propertyChanged: Show);
 

@@ -64,10 +64,13 @@ namespace ZALNOZA.Tests
         {
             using var app = new AppSession();
             OpenProduct(app, "Pressure Cooker 3 Litre");
-            int cards = Nth(app, "‹ 1/3 ›", 1);
+            int pictures = Nth(app, "‹ 1/3 ›"), cards = Nth(app, "‹ 1/3 ›", 1);
+            app.Screen.Swipe(true, pictures);
+            app.Screen.Swipe(true, pictures);
             app.Screen.Swipe(true, cards);
             Assert.Contains("| Pressure Cooker 5 Litre |", Line(app, "back.png"));
-            app.Shows("‹ 2/3 ›", "P1002.png", "<No STOCK>");
+            Assert.Contains("‹ 1/2 ›", Line(app, "P1002.png"));
+            app.Shows("‹ 2/3 ›", "<No STOCK>");
             Assert.DoesNotContain("<Book Now>", app.Text);
             app.Screen.Swipe(false, cards);
             app.Tap("<More Details>");
