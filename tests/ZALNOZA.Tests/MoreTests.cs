@@ -52,13 +52,13 @@ namespace ZALNOZA.Tests
             using var app = OnMore();
             app.Tap("Manage Profile");
             app.Shows("\"9876543210\"", "\"ravi@mehtatraders.example\"", "\"Mehta Traders\"", "\"Shop 4, Sai Complex\"", "\"Andheri East\"", "\"400069\"", "\"27AAAPM1234C1Z5\"", "\"VRL Logistics\"");
-            app.Type("Company", "Mehta Traders Pvt");
+            app.Type("Company", "Mehta & Sons Traders");
             app.Type("Email", "accounts@mehta.example");
             app.Type("Address 3", "Near Station");
             app.Tap("Save Profile");
             app.Toasted("Details Saved successfully.");
             var me = app.Customer;
-            Assert.Equal(("Mehta Traders Pvt", "accounts@mehta.example", "Near Station", "9876543210"),
+            Assert.Equal(("Mehta & Sons Traders", "accounts@mehta.example", "Near Station", "9876543210"),
                 (me["COMPNAME"], me["EMAIL"], me["PAR_ADD3"], me["MOBNO"]));
         }
 
