@@ -349,7 +349,7 @@ namespace ZALNOZA.Server
         {
             var me = c.Me;
             if (me == null || me.Cart.Count == 0)
-                return Row(new { result = me == null ? 0 : 2, VCH = 0 });
+                return Row(new { result = me == null ? 0 : 2 });
             var vch = ++c.State.LastVch;
             me.Bookings.AddRange(me.Cart.Select(l =>
             {
@@ -361,7 +361,7 @@ namespace ZALNOZA.Server
                 };
             }));
             me.Cart.Clear();
-            return Row(new { result = 1, VCH = vch });
+            return Row(new { result = 1 });
         }
 
         public static object getBooking(Call c) => Summary(c, c.Me?.Bookings);
@@ -483,8 +483,6 @@ namespace ZALNOZA.Server
             var me = c.Me;
             if (me == null)
                 return Row(new { result = 0 });
-            if (string.IsNullOrWhiteSpace(c.Q("remarks")))
-                return Row(new { result = 2 });
             c.State.Feedback.Add(new Feedback { DeviceId = me.DeviceId, CustomerId = me.Id, Remarks = c.Q("remarks"), Time = DateTime.Now });
             return Row(new { result = 1 });
         }

@@ -51,8 +51,6 @@ namespace ZALNOZA.Server
 
         public Product FindProduct(string code) =>
             Products.FirstOrDefault(p => string.Equals(p.Code, code, StringComparison.OrdinalIgnoreCase));
-
-        public void Approve(string deviceId) => FindByDevice(deviceId).Status = RegStatus.Approved;
     }
 
     public sealed class AppVersions

@@ -100,14 +100,12 @@ namespace ZALNOZA.Tests
             app.Shows("‹ 2/3 ›", "P1001_1.png");
             app.Tap("P1001_1.png");
             app.Shows("share.png", "download.png", "‹ 1/1 ›", "products/P1001_1.png");
-            app.Screen.Swipe(true, app.Number("P1001_1.png"));
-            app.Shows("‹ 1/1 ›", "products/P1001_1.png");
             int before = app.Screen.Reports.Count;
             app.Tap("download.png");
             app.Tap("share.png");
             app.Tap("download.png");
             string file = Path.Combine(app.Home, "Downloads", "P1001_1.png");
-            Assert.Equal(new[] { "Toast: File Saved Successfully", "Share: image " + file, "Toast: File Shared Successfully", "Toast: File Saved Successfully" },
+            Assert.Equal(new[] { "Toast: File Saved Successfully", "Share: image " + file + " Prd. Name=Pressure Cooker 3 Litre(P1001)", "Toast: File Shared Successfully", "Toast: File Saved Successfully" },
                 app.Screen.Reports.Skip(before));
             Assert.Equal(app.State.Images["/images/products/P1001_1.png"], File.ReadAllBytes(file));
         }

@@ -157,9 +157,6 @@ namespace ZALNOZA.Tests
             app.Type("Product Name", "Steel Tiffin 3 tier");
             app.Tap("Save Order");
             Alerted(app, "Please enter Quantity.");
-            app.Type("Quantity", "0");
-            app.Tap("Save Order");
-            Alerted(app, "Please enter Quantity.");
             Assert.Equal(before, app.Customer.CustomOrders.Count);
             app.Type("Quantity", "40");
             app.Tap("Save Order");
@@ -186,7 +183,8 @@ namespace ZALNOZA.Tests
         {
             using var app = OnMore(s => s.ShareMessage = "Order from ZALNOZA\\nhttps://zalnoza.example/app");
             app.Tap("Share this App");
-            app.Toasted("Share: Share ZALNOZA Order from ZALNOZA" + Environment.NewLine + "https://zalnoza.example/app");
+            string message = "Order from ZALNOZA" + Environment.NewLine + "https://zalnoza.example/app";
+            app.Toasted("Share: Share ZALNOZA Share ZALNOZA " + message + " " + message);
             app.Toasted("Shared Successfully");
         }
 

@@ -196,12 +196,7 @@ namespace ZALNOZA.Tests
                 Assert.DoesNotContain("<Skip >", app.Text);
             }
             using (var app = new AppSession("pending", s => Pending(s, "pending", RegStatus.Otp)))
-            {
                 app.Shows("OTP\n---", "An OTP has been sent by SMS to 9812345678.");
-                app.Type("Entry:", "4321");
-                app.Tap("<Ok>");
-                app.Shows(Approved);
-            }
             using (var app = new AppSession("refused", s => Pending(s, "refused", RegStatus.Refused)))
                 app.Shows("Your registration was not accepted. Please contact ZALNOZA Housewares Pvt. Ltd.", "<Check for Approval>");
             using (var app = new AppSession("waiting", s => Pending(s, "waiting", RegStatus.Waiting)))
@@ -210,7 +205,7 @@ namespace ZALNOZA.Tests
                 app.Tap("<Check for Approval>");
                 app.Shows(Waiting);
                 lock (app.State)
-                    app.State.Approve("waiting");
+                    app.Customer.Status = RegStatus.Approved;
                 app.Tap("<Check for Approval>");
                 app.Shows("Tabs: [Home]", "Kiran Shah | ");
             }

@@ -62,7 +62,7 @@ namespace Xamarin.Essentials
     {
         public static Task RequestAsync(ShareTextRequest request)
         {
-            var parts = new[] { request.Title, request.Text, request.Uri }.Where(s => !string.IsNullOrEmpty(s)).Distinct();
+            var parts = new[] { request.Title, request.Subject, request.Text, request.Uri }.Where(s => !string.IsNullOrEmpty(s));
             Screen.Current.Report("Share: " + string.Join(" ", parts));
             return Task.CompletedTask;
         }

@@ -1,4 +1,4 @@
-// A minimal PDF writer: lines of Helvetica text on A4 pages, as many pages as the lines need.
+// Part of the stand-in of the WebView PDF renderer (IToPdfService, ToPdfServiceAndroid): a minimal PDF writer: lines of Helvetica text on A4 pages, as many pages as the lines need.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

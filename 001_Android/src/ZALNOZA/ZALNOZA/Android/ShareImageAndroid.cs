@@ -6,6 +6,6 @@ namespace ZALNOZA.Droid
 {
     public class ShareImageAndroid : IShareImage
     {
-        public void ShareImage(string path, string text) => Screen.Current.Report("Share: image " + path);
+        public void ShareImage(string path, string text) => Screen.Current.Report("Share: image " + path + " " + text);
     }
 }
