@@ -147,7 +147,7 @@ namespace ZALNOZA
                             userimg.Source = ImageSource.FromStream(() =>
                             {
                                 cStream = file.GetStream();
-                                return file.GetStream();
+                                return cStream;
                             });
                         }
                         else if (cameraStatus != PermissionStatus.Unknown)
@@ -162,6 +162,7 @@ namespace ZALNOZA
                         if (!CrossMedia.Current.IsPickPhotoSupported)
                         {
                             DependencyService.Get<IMessage>().ShortAlert("Permission not granted to photos.");
+                            return;
                         }
                         var file = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions
                         {
@@ -184,7 +185,7 @@ namespace ZALNOZA
                         userimg.Source = ImageSource.FromStream(() =>
                         {
                             cStream = file.GetStream();
-                            return file.GetStream();
+                            return cStream;
                         });
                     }
                 }
@@ -203,6 +204,10 @@ namespace ZALNOZA
                 if (await UploadImageAsync(App.pId.ToString() + ".jpg", "updProfilePic.aspx"))
                 {
                     DependencyService.Get<IMessage>().ShortAlert("Image Loaded Sucessfully");
+                }
+                else
+                {
+                    DependencyService.Get<IMessage>().ShortAlert("Image not saved");
                 }
                 activityIndicator.IsRunning = false;
                 popup.IsVisible = false;
@@ -227,8 +232,10 @@ namespace ZALNOZA
                 System.Net.Http.HttpClient httpClient = new System.Net.Http.HttpClient();
                 var uploadServiceBaseAddress = "http://203.0.113.10/JM/" + urlpage + "";
                 var httpResponseMessage = await httpClient.PostAsync(uploadServiceBaseAddress, content);
-                var fol = httpResponseMessage.Content.ReadAsStringAsync().Result;
-                return true;
+                httpResponseMessage.EnsureSuccessStatusCode();
+                var fol = await httpResponseMessage.Content.ReadAsStringAsync();
+                var obj = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>>>(fol);
+                return obj[0]["result"].ToString() == "1";
             }
             catch (Exception ex)
             { return false; }
@@ -317,7 +324,10 @@ namespace ZALNOZA
                     DependencyService.Get<IMessage>().ShortAlert("Details not saved");
                 }
             }
-            catch (Exception e) { }
+            catch (Exception e)
+            {
+                DependencyService.Get<IMessage>().ShortAlert("Details not saved");
+            }
             activityIndicator.IsRunning = false;
             popup.IsVisible = false;
 

@@ -23,26 +23,34 @@ namespace ZALNOZA
 
         private async void GetLedger()
         {
-            var client = new HttpClient();
-            var data = "unid=" + App.pDeviceId;
-            var response2 = await client.GetStringAsync("http://203.0.113.10/app//getLedger.aspx?" + data);
-            List<LedgerDet> x = JsonConvert.DeserializeObject<List<LedgerDet>>(response2);
-            if (x.LongCount() != 0)
+            try
             {
-                lstLedger.ItemsSource = x;
-                var firstRow = x.ElementAt(0);
-                var op = firstRow.OPNBAL;
-                var tdr = x.Sum(c => c.DEBIT);
-                var tcr = x.Sum(c => c.CREDIT);
-                fydate.Text = firstRow.FYDATE;
-                if (Math.Round(op - tdr + tcr, 0)!=0)
+                var client = new HttpClient();
+                var data = "unid=" + App.pDeviceId;
+                var response2 = await client.GetStringAsync("http://203.0.113.10/app//getLedger.aspx?" + data);
+                List<LedgerDet> x = JsonConvert.DeserializeObject<List<LedgerDet>>(response2);
+                if (x.LongCount() != 0)
                 {
-                    main.IsVisible = true;
-                    nodet.IsVisible = false;
-                    lblopn.Text = App.ConvertText("N", op , "DbCr");
-                    lbltotdb.Text = App.ConvertText("N", tdr, "Amt");
-                    lbltotcr.Text = App.ConvertText("N", tcr, "Amt");
-                    lblcls.Text = App.ConvertText("N", Math.Round(op - tdr + tcr,2), "DbCr");
+                    lstLedger.ItemsSource = x;
+                    var firstRow = x.ElementAt(0);
+                    var op = firstRow.OPNBAL;
+                    var tdr = x.Sum(c => c.DEBIT);
+                    var tcr = x.Sum(c => c.CREDIT);
+                    fydate.Text = firstRow.FYDATE;
+                    if (Math.Round(op - tdr + tcr, 0)!=0)
+                    {
+                        main.IsVisible = true;
+                        nodet.IsVisible = false;
+                        lblopn.Text = App.ConvertText("N", op , "DbCr");
+                        lbltotdb.Text = App.ConvertText("N", tdr, "Amt");
+                        lbltotcr.Text = App.ConvertText("N", tcr, "Amt");
+                        lblcls.Text = App.ConvertText("N", Math.Round(op - tdr + tcr,2), "DbCr");
+                    }
+                    else
+                    {
+                        main.IsVisible = false;
+                        nodet.IsVisible = true;
+                    }
                 }
                 else
                 {
@@ -50,10 +58,9 @@ namespace ZALNOZA
                     nodet.IsVisible = true;
                 }
             }
-            else
+            catch (Exception)
             {
-                main.IsVisible = false;
-                nodet.IsVisible = true;
+                await DisplayAlert(App.pTitle, "Please try again later", "Ok");
             }
             popup.IsVisible = false;
             activityIndicator.IsRunning = false;

@@ -354,7 +354,7 @@ namespace ZALNOZA
                 }
                 catch (Exception)
                 {
-
+                    DependencyService.Get<IMessage>().ShortAlert("Booking Failed. Please try again.");
                 }
             }
             else
@@ -393,31 +393,38 @@ namespace ZALNOZA
                     string parurl = "unid=" + App.pDeviceId;
                     parurl = parurl + "&prd_name=" + Uri.EscapeDataString(prdname.Text ?? "");
                     parurl = parurl + "&remarks=" + Uri.EscapeDataString(remarks.Text ?? "");
-                    parurl = parurl + "&quantity=" + qty.Text;
-                    parurl = parurl + "&rate=" + rate.Text;
-                    parurl = parurl + "&prd_code=" + prdcode.Text;
-                    parurl = parurl + "&prd_unit=" + prd_unit.Text;
+                    parurl = parurl + "&quantity=" + Uri.EscapeDataString(qty.Text ?? "");
+                    parurl = parurl + "&rate=" + Uri.EscapeDataString(rate.Text ?? "");
+                    parurl = parurl + "&prd_code=" + Uri.EscapeDataString(prdcode.Text ?? "");
+                    parurl = parurl + "&prd_unit=" + Uri.EscapeDataString(prd_unit.Text ?? "");
 
                     string getApiUrl = "http://203.0.113.10/api//SaveCart.aspx?" + parurl;
                     string getData = String.Empty;
-                    getData = await _client.GetStringAsync(getApiUrl);
-                    var rows = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(getData);
-                    byte status = Byte.Parse(rows[0]["result"].ToString());
-
-                    switch (status)
+                    try
                     {
-                        case 0:
-                            DependencyService.Get<IMessage>().ShortAlert("Invalid User. Please check your subscription!");
-                            break;
-                        case 1:
-                            DependencyService.Get<IMessage>().ShortAlert("Booking Done Successfully!");
-                            break;
-                        case 2:
-                            DependencyService.Get<IMessage>().ShortAlert("Item already exists in the cart. Kindly go to your cart and modify the quantity instead.");
-                            break;
-                        default:
-                            DependencyService.Get<IMessage>().ShortAlert("Booking Failed. Please try again.");
-                            break;
+                        getData = await _client.GetStringAsync(getApiUrl);
+                        var rows = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(getData);
+                        byte status = Byte.Parse(rows[0]["result"].ToString());
+
+                        switch (status)
+                        {
+                            case 0:
+                                DependencyService.Get<IMessage>().ShortAlert("Invalid User. Please check your subscription!");
+                                break;
+                            case 1:
+                                DependencyService.Get<IMessage>().ShortAlert("Booking Done Successfully!");
+                                break;
+                            case 2:
+                                DependencyService.Get<IMessage>().ShortAlert("Item already exists in the cart. Kindly go to your cart and modify the quantity instead.");
+                                break;
+                            default:
+                                DependencyService.Get<IMessage>().ShortAlert("Booking Failed. Please try again.");
+                                break;
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        DependencyService.Get<IMessage>().ShortAlert("Booking Failed. Please try again.");
                     }
                     
                     GetCart();
@@ -434,7 +441,7 @@ namespace ZALNOZA
             
             if (!string.IsNullOrWhiteSpace(e.NewTextValue))
             {
-                val1 = float.Parse(e.NewTextValue);
+                float.TryParse(e.NewTextValue, out val1);
             }
             if (!string.IsNullOrWhiteSpace(rate.Text))
             {
@@ -448,6 +455,8 @@ namespace ZALNOZA
         {
             int i = cview1.SelectedIndex;
             ProductDet details = _product.ElementAt(cview.SelectedIndex);
+            if (details.IMGYESNO1 == 0 && i >= 1) i++;      // cview1 holds only the pictures the product has
+            if (details.IMGYESNO2 == 0 && i >= 2) i++;
             List<PrdImg> img = new List<PrdImg>();
             string prd_img = "";
             string prdcode = "";

@@ -82,14 +82,21 @@ namespace ZALNOZA
 
         async void GetCategory()
         {
-            HttpClient httpClient = new HttpClient();
-            string url = "unid=" + App.pDeviceId;
-            url = url + "&ntype=I";
-            url = url + "&category=" + cCode.ToString();
-            var response = await httpClient.GetStringAsync("http://203.0.113.10/JM//getSubCategory.aspx?" + url);
-            var tables = JsonConvert.DeserializeObject<List<Tables>>(response);
-            _scategory = new ObservableCollection<Tables>(tables);
-            lstSCatg.ItemsSource = tables;
+            try
+            {
+                HttpClient httpClient = new HttpClient();
+                string url = "unid=" + App.pDeviceId;
+                url = url + "&ntype=I";
+                url = url + "&category=" + cCode.ToString();
+                var response = await httpClient.GetStringAsync("http://203.0.113.10/JM//getSubCategory.aspx?" + url);
+                var tables = JsonConvert.DeserializeObject<List<Tables>>(response);
+                _scategory = new ObservableCollection<Tables>(tables);
+                lstSCatg.ItemsSource = tables;
+            }
+            catch (Exception)
+            {
+                await DisplayAlert(App.pTitle, "Please try again later", "Ok");
+            }
             popup.IsVisible = false;
             activityIndicator.IsRunning = false;
         }

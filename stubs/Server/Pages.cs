@@ -289,7 +289,7 @@ namespace ZALNOZA.Server
             for (var i = 0; i <= 3; i++)
                 row["IMG" + (i == 0 ? "" : i)] = c.Url(p.Picture(i));
             for (var i = 1; i <= 3; i++)
-                row["IMGYESNO" + i] = i <= p.Pictures ? 1 : 0;
+                row["IMGYESNO" + i] = c.State.Images.ContainsKey(p.Picture(i)) ? 1 : 0;
             return row;
         }
 

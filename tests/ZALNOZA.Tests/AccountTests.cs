@@ -173,6 +173,42 @@ namespace ZALNOZA.Tests
         }
 
         [Fact]
+        public void SendDetailsGoesWithoutCcAndSaysWhenTheMailServerFails()
+        {
+            using var app = OnAccount(s => s.Mail.Cc = "");
+            OpenDispatch(app, "DS-101");
+            app.Tap("Send Details");
+            app.Tap("<Send>");
+            app.Toasted("Mail Sent");
+            Assert.Equal(new[] { "ravi@mehtatraders.example", "orders@zalnoza.example" }, Assert.Single(app.State.Mails).To);
+            lock (app.State)
+                app.State.SmtpPort = AppSession.FreePort();
+            app.Screen.Back();
+            app.Tap("Vch no.: DS-101");
+            app.Tap("Send Details");
+            app.Tap("<Send>");
+            app.Shows("+-- ZALNOZA --", "<Send>");
+            app.Screen.Answer("OK");
+            Assert.DoesNotContain("<Send>", app.Text);
+            Assert.Single(app.State.Mails);
+        }
+
+        [Fact]
+        public void AccountMenuAndLedgerSayWhenTheServerIsOutOfReach()
+        {
+            using var app = OnAccount();
+            app.Offline(true);
+            app.Tap("Ledger");
+            app.Shows("| Please try again later");
+            app.Screen.Answer("Ok");
+            Assert.DoesNotContain("(busy...)", app.Text);
+            app.Screen.Back();
+            app.Shows("| Please try again later");
+            app.Screen.Answer("Ok");
+            app.Shows("Accounts |", "Ledger");
+        }
+
+        [Fact]
         public void DispatchPopupsNeedAnAddressAndCloseByButtonOrBackKey()
         {
             using var app = OnAccount();

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using Xamarin.Forms;
 using Xunit;
@@ -20,11 +21,12 @@ namespace ZALNOZA.Tests
         public readonly Screen Screen = new Screen();
         public readonly string Home = Directory.CreateTempSubdirectory("zalnoza").FullName;
         public readonly string DeviceId;
+        readonly int port;
 
         public AppSession(string deviceId = "demo-device", Action<ServerState> arrange = null, bool start = true)
         {
             DeviceId = deviceId ?? Guid.NewGuid().ToString("N");
-            int port = FreePort();
+            port = FreePort();
             Server = SellerServer.StartAsync(new ServerOptions
             {
                 HttpPort = port, SmtpPort = FreePort(), MailDir = Path.Combine(Home, "mail"), Log = TextWriter.Null
@@ -36,6 +38,9 @@ namespace ZALNOZA.Tests
             if (start)
                 Screen.Start(MainActivity.LoadApplication);
         }
+
+        // The device loses (true) or finds again (false) the server: the proxy every HttpClient goes through points at a closed port.
+        public void Offline(bool lost) => ((WebProxy)HttpClient.DefaultProxy).Address = new Uri("http://127.0.0.1:" + (lost ? FreePort() : port));
 
         public ServerState State => Server.State;
         public Customer Customer => State.FindByDevice(DeviceId);

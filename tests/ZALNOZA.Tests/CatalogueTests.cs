@@ -108,6 +108,16 @@ namespace ZALNOZA.Tests
             Assert.Equal(new[] { "Toast: File Saved Successfully", "Share: image " + file + " Prd. Name=Pressure Cooker 3 Litre(P1001)", "Toast: File Shared Successfully", "Toast: File Saved Successfully" },
                 app.Screen.Reports.Skip(before));
             Assert.Equal(app.State.Images["/images/products/P1001_1.png"], File.ReadAllBytes(file));
+
+            lock (app.State)
+                app.State.Images.Remove("/images/products/P1001_1.png");
+            for (int page = 0; page < 3; page++)
+                app.Tap("back.png");
+            app.Tap("Pressure Cookers");
+            app.Tap("Pressure Cooker 3 Litre");
+            app.Screen.Swipe(true, Nth(app, "‹ 1/2 ›"));
+            app.Tap("P1001_2.png");
+            app.Shows("‹ 1/1 ›", "products/P1001_2.png");
         }
 
         [Fact]
@@ -248,6 +258,8 @@ namespace ZALNOZA.Tests
             app.Tap("<Save>");
             Alerted(app, "Please enter Quantity.");
             int qty = app.Number("Entry:");
+            app.Screen.Type(qty, ".");
+            app.Shows("= ₹ 0.00");
             app.Screen.Type(qty, "5");
             app.Tap("<Save>");
             Assert.Equal("Toast: Minimum order quantity for this product is 12. Please add more quantity", LastReport(app));
@@ -267,6 +279,45 @@ namespace ZALNOZA.Tests
             app.State.Products.RemoveAll(p => p.Code == "P1003");
             app.Tap("<Book Now>");
             Assert.Equal("Toast: Booking Failed. Please try again.", LastReport(app));
+        }
+
+        [Fact]
+        public void CatalogueAndCartSayWhenTheServerIsOutOfReach()
+        {
+            using var app = new AppSession(arrange: s => InCart(s, 2001, "P1003", 24));
+            app.Tap("mcatg/1.png");
+            app.Offline(true);
+            app.Tap("Cookware");
+            Alerted(app, "Please try again later");
+            Assert.DoesNotContain("(busy...)", app.Text);
+            app.Offline(false);
+            app.Tap("back.png");
+            app.Tap("Cookware");
+            app.Tap("Pressure Cookers");
+            app.Tap("Pressure Cooker 3 Litre");
+            app.Tap("<Book Now>");
+            app.Screen.Type(app.Number("Entry:"), "2");
+            app.Offline(true);
+            app.Tap("<Save>");
+            Assert.Equal("Toast: Booking Failed. Please try again.", LastReport(app));
+            app.Shows("] <Book Now>");
+            app.Offline(false);
+            app.Tap("cart.png");
+            app.Offline(true);
+            app.Tap("<Remove>");
+            app.Screen.Answer("Yes");
+            Assert.Equal("Toast: Issue in removal. Try again later!!", LastReport(app));
+            app.Tap("Checkout");
+            app.Screen.Answer("Yes");
+            Assert.Equal("Toast: Some Issue. Please try again.", LastReport(app));
+            app.Offline(false);
+            lock (app.State)
+                app.Customer.Status = RegStatus.Refused;
+            app.Tap("Checkout");
+            app.Screen.Answer("Yes");
+            Assert.Equal("Toast: Some Issue. Please try again.", LastReport(app));
+            Assert.Equal(("P1003", 24), (Assert.Single(app.Customer.Cart).Code, app.Customer.Cart[0].Qty));
+            Assert.DoesNotContain(app.Customer.Bookings, b => b.Date == DateTime.Today);
         }
 
         [Fact]

@@ -99,6 +99,13 @@ namespace ZALNOZA.Tests
             string path = Picture(app);
             Pick(app, "Edit", path);
             app.Toasted("Image Loaded Sucessfully");
+            lock (app.State)
+                app.Customer.Id = 9;
+            app.Tap("Save Image");
+            app.Toasted("Image not saved");
+            lock (app.State)
+                app.Customer.Id = 1;
+            Pick(app, "Edit", path);
             app.Tap("Save Image");
             Assert.Equal("/images/profile/1.jpg", app.Customer.Picture);
             Assert.Equal(File.ReadAllBytes(path), app.State.Images["/images/profile/1.jpg"]);
@@ -159,6 +166,11 @@ namespace ZALNOZA.Tests
             Alerted(app, "Please enter Quantity.");
             Assert.Equal(before, app.Customer.CustomOrders.Count);
             app.Type("Quantity", "40");
+            app.Offline(true);
+            app.Tap("Save Order");
+            app.Toasted("Details not saved");
+            Assert.Equal(before, app.Customer.CustomOrders.Count);
+            app.Offline(false);
             app.Tap("Save Order");
             app.Toasted("Thanks you for your Order. We shall get back to you soon.");
             var order = app.Customer.CustomOrders.Last();

@@ -177,6 +177,30 @@ namespace ZALNOZA.Tests
         }
 
         [Fact]
+        public void RegisterOtpAndResendSayWhenTheServerIsOutOfReach()
+        {
+            using var app = new AppSession("new-phone", s => s.OtpExpiry = 1);
+            FillStep1(app);
+            app.Tap("<Step 2");
+            app.Offline(true);
+            app.Tap("<Register>");
+            Alert(app, "Please try again later");
+            app.Shows("Register- Step2", "] <Register>");
+            Assert.DoesNotContain("(busy...)", app.Text);
+            app.Offline(false);
+            app.Tap("<Register>");
+            Until(app, () => app.Text.Contains("] <Resend OTP>"), "Resend enabled at zero");
+            app.Offline(true);
+            app.Type("Entry:", app.Customer.Otp);
+            app.Tap("<Ok>");
+            Alert(app, "Please try again later");
+            app.Tap("<Resend OTP>");
+            Alert(app, "Please try again later");
+            app.Shows("] <Ok>", "] <Resend OTP>");
+            Assert.Equal(RegStatus.Otp, app.Customer.Status);
+        }
+
+        [Fact]
         public void SkipRegistersAGuest()
         {
             using var app = new AppSession("new-phone");

@@ -125,7 +125,7 @@ namespace ZALNOZA
                     }
                     catch (Exception ex)
                     {
-
+                        DependencyService.Get<IMessage>().ShortAlert("Please try again later");
                     }
                     break;
                 case 6:
@@ -188,7 +188,7 @@ namespace ZALNOZA
                 }
                 catch (Exception ex)
                 {
-
+                    DependencyService.Get<IMessage>().ShortAlert("Sorry but due to some technical reasons we have not received your feedback. Please try again in some time.");
                 }
                 sendfdbk.IsVisible = false;
             }
@@ -212,7 +212,7 @@ namespace ZALNOZA
             }
             catch (Exception ex)
             {
-
+                DependencyService.Get<IMessage>().ShortAlert("Please try again later");
             }
         }
 

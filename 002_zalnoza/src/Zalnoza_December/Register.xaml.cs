@@ -189,10 +189,18 @@ namespace ZALNOZA
             urlparam += "&par_add3=" + Enc(par_add3.Text);
             urlparam += "&gstin=" + Enc(gstin.Text);
             urlparam += "&app_otp=1";
-            string myResult = await _client.GetStringAsync("http://203.0.113.10/JM//RegisterApp.aspx?" + urlparam);
-            activityIndicator.IsRunning = false;
-            List<Dictionary<string, object>> response = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(myResult);
-            ChkStatus(response);
+            try
+            {
+                string myResult = await _client.GetStringAsync("http://203.0.113.10/JM//RegisterApp.aspx?" + urlparam);
+                activityIndicator.IsRunning = false;
+                List<Dictionary<string, object>> response = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(myResult);
+                ChkStatus(response);
+            }
+            catch
+            {
+                activityIndicator.IsRunning = false;
+                await DisplayAlert(App.pTitle, "Please try again later", "Ok");
+            }
         }
 
         void ChkStatus(List<Dictionary<string, object>> result)
@@ -299,39 +307,46 @@ namespace ZALNOZA
         {
             (sender as Xamarin.Forms.Button).IsEnabled = false;
 
-            string myResult = await _client.GetStringAsync("http://203.0.113.10/JM//ChkAppOtp.aspx?unid=" + App.pDeviceId + "&otp=" + otp.Text);
-            List<Dictionary<string, object>> response = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(myResult);
-            byte resCode = byte.Parse(response[0]["result"].ToString());
-            if (resCode == 1)
+            try
             {
-                register.IsVisible = false;
-                otpChk.IsVisible = false;
-                message.IsVisible = true;
-                Title = App.pTitle;
-                title1.Text = App.pTitle;
-                lblmsg.Text = response[0]["message"].ToString();
-                chkappr.IsVisible = true;
-            }
-            else if (resCode == 2 || resCode == 0)
-            {
-                if (resCode == 2)
+                string myResult = await _client.GetStringAsync("http://203.0.113.10/JM//ChkAppOtp.aspx?unid=" + App.pDeviceId + "&otp=" + otp.Text);
+                List<Dictionary<string, object>> response = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(myResult);
+                byte resCode = byte.Parse(response[0]["result"].ToString());
+                if (resCode == 1)
                 {
-                    await DisplayAlert(App.pTitle, "OTP Expired.Please click on Resend for New OTP.", "Ok");
+                    register.IsVisible = false;
+                    otpChk.IsVisible = false;
+                    message.IsVisible = true;
+                    Title = App.pTitle;
+                    title1.Text = App.pTitle;
+                    lblmsg.Text = response[0]["message"].ToString();
+                    chkappr.IsVisible = true;
+                }
+                else if (resCode == 2 || resCode == 0)
+                {
+                    if (resCode == 2)
+                    {
+                        await DisplayAlert(App.pTitle, "OTP Expired.Please click on Resend for New OTP.", "Ok");
+                    }
+                    else
+                    {
+                        await DisplayAlert(App.pTitle, "Invalid OTP.", "Ok");
+                    }
+                    register.IsVisible = false;
+                    otpChk.IsVisible = true;
+                    message.IsVisible = false;
+                    otp.Focus();
                 }
                 else
                 {
-                    await DisplayAlert(App.pTitle, "Invalid OTP.", "Ok");
+                    register.IsVisible = false;
+                    otpChk.IsVisible = true;
+                    message.IsVisible = false;
                 }
-                register.IsVisible = false;
-                otpChk.IsVisible = true;
-                message.IsVisible = false;
-                otp.Focus();
             }
-            else
+            catch
             {
-                register.IsVisible = false;
-                otpChk.IsVisible = true;
-                message.IsVisible = false;
+                await DisplayAlert(App.pTitle, "Please try again later", "Ok");
             }
             (sender as Xamarin.Forms.Button).IsEnabled = true;
         }
@@ -339,26 +354,34 @@ namespace ZALNOZA
         private async void Resend_Clicked(object sender, EventArgs e)
         {
             (sender as Xamarin.Forms.Button).IsEnabled = false;
-            string myResult = await _client.GetStringAsync("http://203.0.113.10/JM//ResendOtp.aspx?unid=" + App.pDeviceId);
-            List<Dictionary<string, object>> response = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(myResult);
-            byte resCode = byte.Parse(response[0]["result"].ToString());
-            if (resCode == 1)
+            byte resCode = 0;
+            try
             {
-                await DisplayAlert(App.pTitle, "OTP Sent.", "Ok");
-                OtpOption(response[0]["otptext"].ToString(), short.Parse(response[0]["otpexpiry"].ToString()));
+                string myResult = await _client.GetStringAsync("http://203.0.113.10/JM//ResendOtp.aspx?unid=" + App.pDeviceId);
+                List<Dictionary<string, object>> response = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(myResult);
+                resCode = byte.Parse(response[0]["result"].ToString());
+                if (resCode == 1)
+                {
+                    await DisplayAlert(App.pTitle, "OTP Sent.", "Ok");
+                    OtpOption(response[0]["otptext"].ToString(), short.Parse(response[0]["otpexpiry"].ToString()));
+                }
+                else if (resCode == 2)
+                {
+                    register.IsVisible = false;
+                    otpChk.IsVisible = true;
+                    otp.Focus();
+                    message.IsVisible = false;
+                }
+                else
+                {
+                    register.IsVisible = false;
+                    otpChk.IsVisible = false;
+                    message.IsVisible = true;
+                }
             }
-            else if (resCode == 2)
+            catch
             {
-                register.IsVisible = false;
-                otpChk.IsVisible = true;
-                otp.Focus();
-                message.IsVisible = false;
-            }
-            else
-            {
-                register.IsVisible = false;
-                otpChk.IsVisible = false;
-                message.IsVisible = true;
+                await DisplayAlert(App.pTitle, "Please try again later", "Ok");
             }
             (sender as Xamarin.Forms.Button).IsEnabled = resCode != 1;
         }
@@ -390,7 +413,7 @@ namespace ZALNOZA
             }
             else
             {
-                await Task.Run(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     Xamarin.Forms.Application.Current.MainPage = new Xamarin.Forms.NavigationPage(new NetConnection());
                 });
@@ -431,7 +454,7 @@ namespace ZALNOZA
             }
             else
             {
-                await Task.Run(() =>
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                 {
                     Xamarin.Forms.Application.Current.MainPage = new Xamarin.Forms.NavigationPage(new NetConnection());
                 });

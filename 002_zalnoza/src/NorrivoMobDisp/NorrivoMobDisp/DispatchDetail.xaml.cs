@@ -295,6 +295,7 @@ namespace ZALNOZA
                 }
                 catch (Exception ex)
                 {
+                    DependencyService.Get<IMessage>().ShortAlert("Booking Failed. Please try again.");
                 }
             }
             else
@@ -371,6 +372,7 @@ namespace ZALNOZA
                     }
                     catch (Exception ex)
                     {
+                        DependencyService.Get<IMessage>().LongAlert("Booking Failed. Please try again.");
                     }
                     popup.IsVisible = false;
                     rebookdet.IsVisible = false;
@@ -405,7 +407,7 @@ namespace ZALNOZA
 
                     if (status == PermissionStatus.Granted)
                     {
-                        GenHtmlPDF();
+                        await GenHtmlPDF();
                     }
                     else if (status != PermissionStatus.Unknown)
                     {
@@ -423,7 +425,7 @@ namespace ZALNOZA
 
         }
 
-        private async void GenHtmlPDF()
+        private async System.Threading.Tasks.Task GenHtmlPDF()
         {
             if (HtmlToPDFService.IsAvailable)
             {
@@ -566,7 +568,7 @@ namespace ZALNOZA
                             mail.Subject = header.SUBJECT;
                             mail.Body = header.EMAILBODY.Replace("\\n", Environment.NewLine);
 
-                            string[] CCId = header.CC.Split(','); //The String could contain multiple CC ids or single cc may also be there.
+                            string[] CCId = (header.CC ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries); //The String could contain multiple CC ids, a single cc or none.
 
                             foreach (string CCEmail in CCId)
                             {
@@ -593,6 +595,7 @@ namespace ZALNOZA
                 }
                 catch (Exception ex)
                 {
+                    await DisplayAlert(App.pTitle, ex.Message, "OK");
                 }
             }
         }

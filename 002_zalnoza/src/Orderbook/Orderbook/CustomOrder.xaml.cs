@@ -120,7 +120,7 @@ namespace ZALNOZA
                         img.Source = ImageSource.FromStream(() =>
                         {
                             cStream = mFile.GetStream();
-                            return mFile.GetStream();
+                            return cStream;
                         });
                     }
                     else
@@ -129,6 +129,7 @@ namespace ZALNOZA
                         if (!CrossMedia.Current.IsPickPhotoSupported)
                         {
                             DependencyService.Get<IMessage>().ShortAlert("Permission not granted to photos.");
+                            return;
                         }
 
                         mFile = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
@@ -153,7 +154,7 @@ namespace ZALNOZA
                         img.Source = ImageSource.FromStream(() =>
                         {
                             cStream = mFile.GetStream();
-                            return mFile.GetStream();
+                            return cStream;
                         });
                     }
                 }
@@ -238,7 +239,7 @@ namespace ZALNOZA
             }
             catch (Exception e)
             {
-
+                DependencyService.Get<IMessage>().ShortAlert("Details not saved");
                 activityIndicator.IsRunning = false;
                 popup.IsVisible = false;
             }
@@ -254,6 +255,10 @@ namespace ZALNOZA
                     activityIndicator.IsRunning = false;
                     popup.IsVisible = false;
 
+                }
+                else
+                {
+                    DependencyService.Get<IMessage>().ShortAlert("Order saved. Image not saved");
                 }
 
                 activityIndicator.IsRunning = false;
@@ -277,9 +282,10 @@ namespace ZALNOZA
                 HttpClient client = new HttpClient();
                 var response = await client.PostAsync((new Uri("http://203.0.113.10/JM/" + urlpage)), form);
 
-                var _ = response.Content.ReadAsStringAsync().Result;
+                response.EnsureSuccessStatusCode();
+                var reply = await response.Content.ReadAsStringAsync();
 
-                return true;
+                return JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(reply)[0]["result"].ToString() == "1";
 
 
 

@@ -78,18 +78,28 @@ namespace ZALNOZA
 
 			if (answer)
 			{
-				var _UserContent = new FormUrlEncodedContent(new[]
-			  {
-				new KeyValuePair<string, string>("unid", App.pDeviceId)
-			});
+				try
+				{
+					var _UserContent = new FormUrlEncodedContent(new[]
+				  {
+					new KeyValuePair<string, string>("unid", App.pDeviceId)
+				});
 
-				string newUri = "http://203.0.113.10/JM//SaveOrder.aspx?" + _UserContent.ReadAsStringAsync().Result;
+					string newUri = "http://203.0.113.10/JM//SaveOrder.aspx?" + _UserContent.ReadAsStringAsync().Result;
 
-				var response = await _client.GetStringAsync(newUri);
-				List<Dictionary<string, object>> resUpdateq = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(response);
+					var response = await _client.GetStringAsync(newUri);
+					List<Dictionary<string, object>> resUpdateq = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(response);
 
-				getCart();
-				DependencyService.Get<IMessage>().LongAlert("Your orders have been confirmed! Your cart is empty now");
+					getCart();
+					if (resUpdateq[0]["result"].ToString() == "1")
+						DependencyService.Get<IMessage>().LongAlert("Your orders have been confirmed! Your cart is empty now");
+					else
+						DependencyService.Get<IMessage>().ShortAlert("Some Issue. Please try again.");
+				}
+				catch (Exception)
+				{
+					DependencyService.Get<IMessage>().ShortAlert("Some Issue. Please try again.");
+				}
 			}
 		}
 
@@ -125,25 +135,32 @@ namespace ZALNOZA
 
 			if (answer)
 			{
-				var cartData = (sender as Button).CommandParameter as CartDetail;
-				var _UserContent = new FormUrlEncodedContent(new[]
-			  {
-				new KeyValuePair<string, string>("unid", App.pDeviceId),
-				new KeyValuePair<string, string>("billno", cartData.BILLNO.ToString())
-			});
-
-				string newUri = "http://203.0.113.10/JM//DeleteCart.aspx?" + _UserContent.ReadAsStringAsync().Result;
-
-				var response = await _client.GetStringAsync(newUri);
-				List<Dictionary<string, object>> resUpdateq = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(response);
-				byte res = byte.Parse(resUpdateq[0]["result"].ToString());
-
-				if (res == 1)
+				try
 				{
-					getCart();
-					DependencyService.Get<IMessage>().LongAlert("This Product has been removed from cart.");
+					var cartData = (sender as Button).CommandParameter as CartDetail;
+					var _UserContent = new FormUrlEncodedContent(new[]
+				  {
+					new KeyValuePair<string, string>("unid", App.pDeviceId),
+					new KeyValuePair<string, string>("billno", cartData.BILLNO.ToString())
+				});
+
+					string newUri = "http://203.0.113.10/JM//DeleteCart.aspx?" + _UserContent.ReadAsStringAsync().Result;
+
+					var response = await _client.GetStringAsync(newUri);
+					List<Dictionary<string, object>> resUpdateq = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(response);
+					byte res = byte.Parse(resUpdateq[0]["result"].ToString());
+
+					if (res == 1)
+					{
+						getCart();
+						DependencyService.Get<IMessage>().LongAlert("This Product has been removed from cart.");
+					}
+					else
+					{
+						DependencyService.Get<IMessage>().LongAlert("Issue in removal. Try again later!!");
+					}
 				}
-				else
+				catch (Exception)
 				{
 					DependencyService.Get<IMessage>().LongAlert("Issue in removal. Try again later!!");
 				}

@@ -168,6 +168,7 @@ namespace ZALNOZA.CustomControl
                 {
                     await TransitionToPlaceholder(true);
                     Completed?.Invoke(this, e);
+                    return;
                 }
             }
             else if (string.IsNullOrEmpty(Text))
@@ -175,7 +176,7 @@ namespace ZALNOZA.CustomControl
                 
                 await TransitionToPlaceholder(true);
                 Completed?.Invoke(this, e);
-
+                return;
             }
             Completed?.Invoke(this, e);
         }

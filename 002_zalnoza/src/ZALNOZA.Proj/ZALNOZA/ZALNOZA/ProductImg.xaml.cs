@@ -41,6 +41,7 @@ namespace ZALNOZA
             this.prd_name = rPrd_name;
             this.Title = this.prd_name;
             title1.Text = prd_name;
+            img1 = new List<PrdImg> { new PrdImg { PRD_IMG = rimgName, PRD_CODE = rPrd_code } };
             GetProduct();
         }
         void GetProduct()

@@ -55,25 +55,32 @@ namespace ZALNOZA
 
         private async void GetMenu()
         {
-            var client = new HttpClient();
-            string param = "unid=" + App.pDeviceId;
-            var content = await client.GetStringAsync("http://203.0.113.10/JM//ChkUid.aspx?" + param);
-
-            var dt = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(content);
-
-            List<Tables> placetable = new List<Tables>();
-
-
-            placetable.Add(new Tables { CCODE = 1, NAME = "Booking" });
-            placetable.Add(new Tables { CCODE = 4, NAME = "Custom Order Booking" });
-            placetable.Add(new Tables { CCODE = 2, NAME = "Dispatch" });
-            if (byte.Parse(dt[0]["outstand"].ToString()) == 1)
+            try
             {
-                placetable.Add(new Tables { CCODE = 3, NAME = "Outstanding" });
-            }
-            placetable.Add(new Tables { CCODE = 5, NAME = "Ledger" });
+                var client = new HttpClient();
+                string param = "unid=" + App.pDeviceId;
+                var content = await client.GetStringAsync("http://203.0.113.10/JM//ChkUid.aspx?" + param);
 
-            lstMenu.ItemsSource = placetable;
+                var dt = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(content);
+
+                List<Tables> placetable = new List<Tables>();
+
+
+                placetable.Add(new Tables { CCODE = 1, NAME = "Booking" });
+                placetable.Add(new Tables { CCODE = 4, NAME = "Custom Order Booking" });
+                placetable.Add(new Tables { CCODE = 2, NAME = "Dispatch" });
+                if (byte.Parse(dt[0]["outstand"].ToString()) == 1)
+                {
+                    placetable.Add(new Tables { CCODE = 3, NAME = "Outstanding" });
+                }
+                placetable.Add(new Tables { CCODE = 5, NAME = "Ledger" });
+
+                lstMenu.ItemsSource = placetable;
+            }
+            catch (Exception)
+            {
+                await DisplayAlert(App.pTitle, "Please try again later", "Ok");
+            }
         }
 
         private async void Cart_Clicked(object sender, EventArgs e)
