@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using Newtonsoft.Json;
-using System.Threading.Tasks;
 using Xamarin.Essentials;
 using System.Text.RegularExpressions;
 
