@@ -10,15 +10,14 @@ namespace ZALNOZA
 {
     public partial class Product : ContentPage
     {
-        private sealed partial class ey
+        private sealed partial class RelatedItemTemplate
         {
             internal object[] parentValues;
 
             internal object LoadDataTemplate()
             {
                 var cell = new ViewCell();
-                var __nameScope = new NameScope();
-                NameScope.SetNameScope(cell, __nameScope);
+                NameScope.SetNameScope(cell, new NameScope());
 
                 var cardFrame = new Frame();
                 cardFrame.SetValue(Layout.IsClippedToBoundsProperty, true);
@@ -35,19 +34,19 @@ namespace ZALNOZA
                 rowLayout.SetValue(View.HorizontalOptionsProperty, LayoutOptions.FillAndExpand);
                 rowLayout.SetValue(StackLayout.SpacingProperty, 0.0);
 
-                var __cachedImage = new CachedImage();
-                __cachedImage.SetBinding(CachedImage.SourceProperty, new Binding { Path = "TIMG" });
-                __cachedImage.SetValue(View.HorizontalOptionsProperty, LayoutOptions.FillAndExpand);
-                __cachedImage.SetValue(View.VerticalOptionsProperty, LayoutOptions.FillAndExpand);
-                __cachedImage.SetValue(VisualElement.HeightRequestProperty, 50.0);
-                __cachedImage.SetValue(VisualElement.WidthRequestProperty, 80.0);
-                __cachedImage.SetValue(CachedImage.DownsampleToViewSizeProperty, true);
-                __cachedImage.SetValue(View.MarginProperty, new Thickness(5.0, 0.0, 0.0, 0.0));
-                __cachedImage.SetValue(CachedImage.LoadingPlaceholderProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("loading.png"));
-                __cachedImage.SetValue(CachedImage.ErrorPlaceholderProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("noimg.png"));
-                __cachedImage.SetValue(CachedImage.CacheDurationProperty, global::System.TimeSpan.Parse("500.00:00:00"));
-                __cachedImage.SetValue(CachedImage.BitmapOptimizationsProperty, false);
-                rowLayout.Children.Add(__cachedImage);
+                var productImage = new CachedImage();
+                productImage.SetBinding(CachedImage.SourceProperty, new Binding { Path = "TIMG" });
+                productImage.SetValue(View.HorizontalOptionsProperty, LayoutOptions.FillAndExpand);
+                productImage.SetValue(View.VerticalOptionsProperty, LayoutOptions.FillAndExpand);
+                productImage.SetValue(VisualElement.HeightRequestProperty, 50.0);
+                productImage.SetValue(VisualElement.WidthRequestProperty, 80.0);
+                productImage.SetValue(CachedImage.DownsampleToViewSizeProperty, true);
+                productImage.SetValue(View.MarginProperty, new Thickness(5.0, 0.0, 0.0, 0.0));
+                productImage.SetValue(CachedImage.LoadingPlaceholderProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("loading.png"));
+                productImage.SetValue(CachedImage.ErrorPlaceholderProperty, new FFImageLoading.Forms.ImageSourceConverter().ConvertFromInvariantString("noimg.png"));
+                productImage.SetValue(CachedImage.CacheDurationProperty, TimeSpan.FromDays(500));
+                productImage.SetValue(CachedImage.BitmapOptimizationsProperty, false);
+                rowLayout.Children.Add(productImage);
 
                 var detailsLayout = new StackLayout();
                 detailsLayout.SetValue(StackLayout.OrientationProperty, StackOrientation.Vertical);
@@ -56,41 +55,41 @@ namespace ZALNOZA
                 detailsLayout.SetValue(View.VerticalOptionsProperty, LayoutOptions.CenterAndExpand);
                 detailsLayout.SetValue(StackLayout.SpacingProperty, 0.0);
 
-                var __labelPRD_NAME = new Label();
-                __labelPRD_NAME.SetBinding(Label.TextProperty, new Binding { Path = "PRD_NAME" });
-                __labelPRD_NAME.SetValue(Label.FontProperty, new FontTypeConverter().ConvertFromInvariantString("16"));
-                __labelPRD_NAME.SetValue(Label.FontAttributesProperty, new FontAttributesConverter().ConvertFromInvariantString("Bold"));
-                __labelPRD_NAME.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
-                __labelPRD_NAME.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
-                __labelPRD_NAME.SetValue(Label.LineBreakModeProperty, LineBreakMode.CharacterWrap);
-                __labelPRD_NAME.TextColor = (Color)FindResource("BTextColor");
-                __labelPRD_NAME.FontFamily = (string)FindResource("BoldFont");
-                detailsLayout.Children.Add(__labelPRD_NAME);
+                var nameLabel = new Label();
+                nameLabel.SetBinding(Label.TextProperty, new Binding { Path = "PRD_NAME" });
+                nameLabel.SetValue(Label.FontProperty, new FontTypeConverter().ConvertFromInvariantString("16"));
+                nameLabel.SetValue(Label.FontAttributesProperty, new FontAttributesConverter().ConvertFromInvariantString("Bold"));
+                nameLabel.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
+                nameLabel.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                nameLabel.SetValue(Label.LineBreakModeProperty, LineBreakMode.CharacterWrap);
+                nameLabel.TextColor = (Color)FindResource("BTextColor");
+                nameLabel.FontFamily = (string)FindResource("BoldFont");
+                detailsLayout.Children.Add(nameLabel);
 
-                var __labelPRD_CODE = new Label();
-                __labelPRD_CODE.SetBinding(Label.TextProperty, new Binding { StringFormat = "Code: {0}", Path = "PRD_CODE" });
-                __labelPRD_CODE.SetValue(Label.FontProperty, new FontTypeConverter().ConvertFromInvariantString("14"));
-                __labelPRD_CODE.SetValue(View.HorizontalOptionsProperty, LayoutOptions.StartAndExpand);
-                __labelPRD_CODE.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
-                __labelPRD_CODE.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
-                __labelPRD_CODE.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
-                __labelPRD_CODE.SetValue(View.MarginProperty, new Thickness(5.0, 0.0, 0.0, 0.0));
-                __labelPRD_CODE.TextColor = (Color)FindResource("BTextColor");
-                __labelPRD_CODE.FontFamily = (string)FindResource("BoldFont");
-                detailsLayout.Children.Add(__labelPRD_CODE);
+                var codeLabel = new Label();
+                codeLabel.SetBinding(Label.TextProperty, new Binding { StringFormat = "Code: {0}", Path = "PRD_CODE" });
+                codeLabel.SetValue(Label.FontProperty, new FontTypeConverter().ConvertFromInvariantString("14"));
+                codeLabel.SetValue(View.HorizontalOptionsProperty, LayoutOptions.StartAndExpand);
+                codeLabel.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
+                codeLabel.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
+                codeLabel.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                codeLabel.SetValue(View.MarginProperty, new Thickness(5.0, 0.0, 0.0, 0.0));
+                codeLabel.TextColor = (Color)FindResource("BTextColor");
+                codeLabel.FontFamily = (string)FindResource("BoldFont");
+                detailsLayout.Children.Add(codeLabel);
 
-                var __labelAMOUNT1 = new Label();
-                __labelAMOUNT1.SetBinding(Label.TextProperty, new Binding { Converter = (IValueConverter)FindResource("Amount"), ConverterParameter = "Amt", StringFormat = "Rate: {0}", Path = "RATE" });
-                __labelAMOUNT1.SetBinding(VisualElement.IsVisibleProperty, new Binding { Converter = (IValueConverter)FindResource("stringNull"), ConverterParameter = "N", Path = "RATE" });
-                __labelAMOUNT1.SetValue(Label.FontProperty, new FontTypeConverter().ConvertFromInvariantString("14"));
-                __labelAMOUNT1.SetValue(View.HorizontalOptionsProperty, LayoutOptions.StartAndExpand);
-                __labelAMOUNT1.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
-                __labelAMOUNT1.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
-                __labelAMOUNT1.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
-                __labelAMOUNT1.SetValue(View.MarginProperty, new Thickness(5.0, 0.0, 0.0, 0.0));
-                __labelAMOUNT1.TextColor = (Color)FindResource("BTextColor");
-                __labelAMOUNT1.FontFamily = (string)FindResource("NormalFont");
-                detailsLayout.Children.Add(__labelAMOUNT1);
+                var rateLabel = new Label();
+                rateLabel.SetBinding(Label.TextProperty, new Binding { Converter = (IValueConverter)FindResource("Amount"), ConverterParameter = "Amt", StringFormat = "Rate: {0}", Path = "RATE" });
+                rateLabel.SetBinding(VisualElement.IsVisibleProperty, new Binding { Converter = (IValueConverter)FindResource("stringNull"), ConverterParameter = "N", Path = "RATE" });
+                rateLabel.SetValue(Label.FontProperty, new FontTypeConverter().ConvertFromInvariantString("14"));
+                rateLabel.SetValue(View.HorizontalOptionsProperty, LayoutOptions.StartAndExpand);
+                rateLabel.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
+                rateLabel.SetValue(Label.HorizontalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Start"));
+                rateLabel.SetValue(Label.VerticalTextAlignmentProperty, new TextAlignmentConverter().ConvertFromInvariantString("Center"));
+                rateLabel.SetValue(View.MarginProperty, new Thickness(5.0, 0.0, 0.0, 0.0));
+                rateLabel.TextColor = (Color)FindResource("BTextColor");
+                rateLabel.FontFamily = (string)FindResource("NormalFont");
+                detailsLayout.Children.Add(rateLabel);
 
                 var stockFrame = new Frame();
                 stockFrame.SetValue(Layout.IsClippedToBoundsProperty, true);

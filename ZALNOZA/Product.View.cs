@@ -194,7 +194,7 @@ namespace ZALNOZA
             };
             lstrelated.ItemTapped += Lstrelated_ItemTapped;
             lstrelated.GroupHeaderTemplate = new DataTemplate(CreateHeadingCell);
-            lstrelated.ItemTemplate = new DataTemplate(new ey { parentValues = new object[] { this } }.LoadDataTemplate);
+            lstrelated.ItemTemplate = new DataTemplate(new RelatedItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
             main.Children.Add(lstrelated);
 
             rootLayout.Children.Add(main);
