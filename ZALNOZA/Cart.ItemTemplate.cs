@@ -13,7 +13,7 @@ namespace ZALNOZA
 			bool onMobilePlatform = Device.RuntimePlatform == Device.Android || Device.RuntimePlatform == Device.iOS;
 			string normalFont = (string)FindStaticResource("NormalFont");
 			Color titleColor = (Color)FindStaticResource("titleColor");
-			Color crimson = new Color(0.8627451062202454, 0.0784313753247261, 0.23529411852359772, 1d);
+			Color crimson = Color.Crimson;
 
 			var frame = new Frame
 			{

@@ -31,28 +31,28 @@ namespace ZALNOZA.CustomControl
         int _topMargin = -30;
         private static async void HandleBindingPropertyChangedDelegate(BindableObject bindable, object oldValue, object newValue)
         {
-            var JGSEntry = bindable as CTextBox;
+            var textBox = bindable as CTextBox;
             
-            if(!JGSEntry.EntryField.IsFocused)             
+            if(!textBox.EntryField.IsFocused)             
             {
-                if (JGSEntry.EntryField.Keyboard == Keyboard.Numeric)
+                if (textBox.EntryField.Keyboard == Keyboard.Numeric)
                 {
                     if (!string.IsNullOrEmpty((string)newValue))
                     {
-                        await JGSEntry.TransitionToTitle(false);
+                        await textBox.TransitionToTitle(false);
                     }
                     else
                     {
-                        await JGSEntry.TransitionToPlaceholder(false);
+                        await textBox.TransitionToPlaceholder(false);
                     }
                 }
                 else if (!string.IsNullOrEmpty((string)newValue))
                 {
-                    await JGSEntry.TransitionToTitle(false);
+                    await textBox.TransitionToTitle(false);
                 }
                 else
                 {
-                    await JGSEntry.TransitionToPlaceholder(false);
+                    await textBox.TransitionToPlaceholder(false);
                 }
             }
         }
@@ -197,8 +197,8 @@ namespace ZALNOZA.CustomControl
                
 
                 LabelTitle.TranslationX = 0;
-                LabelTitle.TranslationY = -30;
-                LabelTitle.FontSize = 14;
+                LabelTitle.TranslationY = _topMargin;
+                LabelTitle.FontSize = _titleFontSize;
                 gridbox.Margin = new Thickness(0, 5);
 
             }

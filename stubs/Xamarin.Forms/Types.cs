@@ -36,6 +36,7 @@ namespace Xamarin.Forms
         public static readonly Color AliceBlue = FromRgb(240, 248, 255);
         public static readonly Color Violet = FromRgb(238, 130, 238);
         public static readonly Color Red = FromRgb(255, 0, 0);
+        public static readonly Color Crimson = FromRgb(220, 20, 60);
         public static readonly Color Green = FromRgb(0, 128, 0);
 
         static double Clamp(double v) => Math.Min(1, Math.Max(0, v));
