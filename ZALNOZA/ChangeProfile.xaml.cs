@@ -233,8 +233,8 @@ namespace ZALNOZA
                 var uploadServiceBaseAddress = "http://203.0.113.10/JM/" + urlpage + "";
                 var httpResponseMessage = await httpClient.PostAsync(uploadServiceBaseAddress, content);
                 httpResponseMessage.EnsureSuccessStatusCode();
-                var fol = await httpResponseMessage.Content.ReadAsStringAsync();
-                var obj = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>>>(fol);
+                var reply = await httpResponseMessage.Content.ReadAsStringAsync();
+                var obj = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, object>>>(reply);
                 return obj[0]["result"].ToString() == "1";
             }
             catch (Exception ex)

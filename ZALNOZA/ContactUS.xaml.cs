@@ -39,8 +39,8 @@ namespace ZALNOZA
             {
                 fcart.IsVisible = false;
                 HttpClient client = new HttpClient();
-                string cartCrlPath = "unid=" + App.pDeviceId;
-                string cartResponse = await client.GetStringAsync("http://203.0.113.10/JM/getCart.aspx?" + cartCrlPath);
+                string cartUrlPath = "unid=" + App.pDeviceId;
+                string cartResponse = await client.GetStringAsync("http://203.0.113.10/JM/getCart.aspx?" + cartUrlPath);
                 List<Dictionary<string, object>> cartMyObj = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(cartResponse);
 
                 var Count = short.Parse(cartMyObj[0]["CNT"].ToString());

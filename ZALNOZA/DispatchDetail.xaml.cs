@@ -500,7 +500,7 @@ namespace ZALNOZA
 
                         returnval = returnval + "<div style='width:100%;' id='rowtbl'><table style='width:98%;'>";
                         returnval = returnval + "<thead><tr><th>Sr#</th><th>Product Name</th><th style='text-align:right;'>Quantity</th><th style='text-align:right;'>Rate</th><th style='text-align:right;'>Amount</th></tr></thead><tbody>";
-                        string returnVal = "";
+                        string rowsHtml = "";
 
                         string mycss = "";
                         mycss += "body {font-family: Arial, Helvetica, sans-serif; font-size:12px;border-collapse: collapse;width: 100%;} ";
@@ -517,26 +517,26 @@ namespace ZALNOZA
 
                         foreach (var cartdet in _dispatch)
                         {
-                            returnVal = returnVal + "<tr>";
-                            returnVal = returnVal + "<td class='tblcol1'>" + cartdet.SER_NO + "</td>";
-                            returnVal = returnVal + "<td class='tblcol2'>" + cartdet.PRD_NAME + "<br/>Code : " + cartdet.PRD_CODE + (!string.IsNullOrWhiteSpace(cartdet.REMARKS) ? "<br/>Remarks : " + cartdet.REMARKS : "") + "</td>";
-                            returnVal = returnVal + "<td class='tblcol3'>" + App.ConvertText("N", cartdet.QUANTITY, "Num0") + " " + cartdet.PRD_UNIT + "</td>";
-                            returnVal = returnVal + "<td class='tblcol4'>" + App.ConvertText("N", cartdet.RATE, "") + "</td>";
-                            returnVal = returnVal + "<td class='tblcol5'>" + App.ConvertText("N", cartdet.AMOUNT, "") + "</td>";
-                            returnVal = returnVal + "</tr>";
+                            rowsHtml = rowsHtml + "<tr>";
+                            rowsHtml = rowsHtml + "<td class='tblcol1'>" + cartdet.SER_NO + "</td>";
+                            rowsHtml = rowsHtml + "<td class='tblcol2'>" + cartdet.PRD_NAME + "<br/>Code : " + cartdet.PRD_CODE + (!string.IsNullOrWhiteSpace(cartdet.REMARKS) ? "<br/>Remarks : " + cartdet.REMARKS : "") + "</td>";
+                            rowsHtml = rowsHtml + "<td class='tblcol3'>" + App.ConvertText("N", cartdet.QUANTITY, "Num0") + " " + cartdet.PRD_UNIT + "</td>";
+                            rowsHtml = rowsHtml + "<td class='tblcol4'>" + App.ConvertText("N", cartdet.RATE, "") + "</td>";
+                            rowsHtml = rowsHtml + "<td class='tblcol5'>" + App.ConvertText("N", cartdet.AMOUNT, "") + "</td>";
+                            rowsHtml = rowsHtml + "</tr>";
                         }
 
-                        returnVal = returnVal + "<tr>";
+                        rowsHtml = rowsHtml + "<tr>";
 
-                        returnVal = returnVal + "<td class='tblcol1'></td>";
-                        returnVal = returnVal + "<td class='tblcol2' style='color:Red'>" + "Total Item : " + _dispatch.Count() + "</td>";
-                        returnVal = returnVal + "<td class='tblcol3' style='color:Red'>" + App.ConvertText("N", _dispatch.Sum(c => c.QUANTITY), "Num0") + "</td>";
-                        returnVal = returnVal + "<td class='tblcol4' style='color:Red'></td>";
-                        returnVal = returnVal + "<td class='tblcol5' style='color:Red'>" + App.ConvertText("N", _dispatch.Sum(c => c.AMOUNT), "Amt") + "</td>";
+                        rowsHtml = rowsHtml + "<td class='tblcol1'></td>";
+                        rowsHtml = rowsHtml + "<td class='tblcol2' style='color:Red'>" + "Total Item : " + _dispatch.Count() + "</td>";
+                        rowsHtml = rowsHtml + "<td class='tblcol3' style='color:Red'>" + App.ConvertText("N", _dispatch.Sum(c => c.QUANTITY), "Num0") + "</td>";
+                        rowsHtml = rowsHtml + "<td class='tblcol4' style='color:Red'></td>";
+                        rowsHtml = rowsHtml + "<td class='tblcol5' style='color:Red'>" + App.ConvertText("N", _dispatch.Sum(c => c.AMOUNT), "Amt") + "</td>";
 
-                        returnVal = returnVal + "</tr>";
+                        rowsHtml = rowsHtml + "</tr>";
 
-                        returnval = returnval + returnVal + "</tbody></table></div><br/>";
+                        returnval = returnval + rowsHtml + "</tbody></table></div><br/>";
 
                         if (!string.IsNullOrWhiteSpace(txtRemarks.Text))
                         {

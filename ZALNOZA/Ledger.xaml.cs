@@ -27,15 +27,15 @@ namespace ZALNOZA
             {
                 var client = new HttpClient();
                 var data = "unid=" + App.pDeviceId;
-                var response2 = await client.GetStringAsync("http://203.0.113.10/app//getLedger.aspx?" + data);
-                List<LedgerDet> x = JsonConvert.DeserializeObject<List<LedgerDet>>(response2);
-                if (x.LongCount() != 0)
+                var response = await client.GetStringAsync("http://203.0.113.10/app//getLedger.aspx?" + data);
+                List<LedgerDet> ledger = JsonConvert.DeserializeObject<List<LedgerDet>>(response);
+                if (ledger.LongCount() != 0)
                 {
-                    lstLedger.ItemsSource = x;
-                    var firstRow = x.ElementAt(0);
+                    lstLedger.ItemsSource = ledger;
+                    var firstRow = ledger.ElementAt(0);
                     var op = firstRow.OPNBAL;
-                    var tdr = x.Sum(c => c.DEBIT);
-                    var tcr = x.Sum(c => c.CREDIT);
+                    var tdr = ledger.Sum(c => c.DEBIT);
+                    var tcr = ledger.Sum(c => c.CREDIT);
                     fydate.Text = firstRow.FYDATE;
                     if (Math.Round(op - tdr + tcr, 0)!=0)
                     {

@@ -24,8 +24,8 @@ namespace ZALNOZA {
     async void GetOs() {
       try {
         HttpClient http = new HttpClient();
-        string httPath = "http://203.0.113.10/JM//getOs.aspx?" + "unid=" + App.pDeviceId;
-        var outData = await http.GetStringAsync(httPath);
+        string httpPath = "http://203.0.113.10/JM//getOs.aspx?" + "unid=" + App.pDeviceId;
+        var outData = await http.GetStringAsync(httpPath);
         var data = JsonConvert.DeserializeObject < List < DispDet >> (outData);
         lstOs.ItemsSource = data;
         if (data.LongCount() > 0) {
@@ -74,11 +74,11 @@ namespace ZALNOZA {
         return;
       }
       isTap = true;
-      var boo = e.Item as DispDet;
-      if (boo.TYPE.Substring(0, 1) == "B" || boo.TYPE.Substring(0, 1) == "A" || boo.TYPE.Substring(0, 1) == "G" || boo.TYPE.Substring(0, 1) == "0") {
+      var bill = e.Item as DispDet;
+      if (bill.TYPE.Substring(0, 1) == "B" || bill.TYPE.Substring(0, 1) == "A" || bill.TYPE.Substring(0, 1) == "G" || bill.TYPE.Substring(0, 1) == "0") {
         await DisplayAlert(App.pTitle, "Details not available", "Ok");
       } else {
-        await Navigation.PushAsync(new DispatchDetail(boo.VCHKEY, boo.VCHNO));
+        await Navigation.PushAsync(new DispatchDetail(bill.VCHKEY, bill.VCHNO));
       }
       isTap = false;
     }

@@ -115,7 +115,6 @@ namespace ZALNOZA
             Title = details.PRD_NAME;
             title1.Text = details.PRD_NAME;
             App.pKey = details.PRD_CODE;
-            App.pKey = details.PRD_CODE;
         }
         private void Cview_ItemAppearing(CardsView view, ItemAppearingEventArgs e)
         {

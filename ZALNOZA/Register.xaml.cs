@@ -70,87 +70,87 @@ namespace ZALNOZA
 
         void OnStep2(object sender, EventArgs e)
         {
-            bool isTrue = false;
+            bool dataerr = false;
             if (string.IsNullOrWhiteSpace(mobno.Text))
             {
                 DisplayAlert(App.pTitle, "Please enter Mobile No.", "Ok");
-                isTrue = true;
+                dataerr = true;
             }
             else if (mobno.Text.Substring(0, 1) == "0" || mobno.Text.Substring(0, 1) == "+" || mobno.Text.Length <= 9)
             {
                 DisplayAlert(App.pTitle, "Please enter a valid 10 digit Mobile No. It should not start with 0 or + ", "Ok");
-                isTrue = true;
+                dataerr = true;
             }
 
-            if (!isTrue)
+            if (!dataerr)
             {
                 if (string.IsNullOrEmpty(username.Text))
                 {
                     DisplayAlert(App.pTitle, "Please enter Username", "Ok");
-                    isTrue = true;
+                    dataerr = true;
                 }
             }
-            if (!isTrue)
+            if (!dataerr)
             {
                 if (!string.IsNullOrEmpty(email.Text))
                 {
                     var email1 = email.Text;
                     try
                     {
-                        isTrue = !Regex.IsMatch(email1,
+                        dataerr = !Regex.IsMatch(email1,
                             @"^(?("")("".+?(?<!\\)""@)|(([0-9a-z]((\.(?!\.))|[-!#\$%&'\*\+/=\?\^`\{\}\|~\w])*)(?<=[0-9a-z])@))(?(\[)(\[(\d{1,3}\.){3}\d{1,3}\])|(([0-9a-z][-0-9a-z]*[0-9a-z]*\.)+[a-z0-9][\-a-z0-9]{0,22}[a-z0-9]))$",
                             RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
                     }
                     catch (RegexMatchTimeoutException)
                     {
-                        isTrue = true;
+                        dataerr = true;
                     }
 
-                    if (isTrue)
+                    if (dataerr)
                     {
                         DisplayAlert(App.pTitle, "Please enter a valid Email", "Ok");
-                        isTrue = true;
+                        dataerr = true;
                     }
                 }
             }
-            if (!isTrue)
+            if (!dataerr)
             {
                 if (string.IsNullOrWhiteSpace(compname.Text))
                 {
                     DisplayAlert(App.pTitle, "Please enter a valid Company Name.", "Ok");
-                    isTrue = true;
+                    dataerr = true;
                 }
                 else if (compname.Text.Length < 5)
                 {
                     DisplayAlert(App.pTitle, "Please enter a valid Company Name.", "Ok");
-                    isTrue = true;
+                    dataerr = true;
                 }
             }
-            if (!isTrue)
+            if (!dataerr)
             {
                 if (string.IsNullOrWhiteSpace(city.Text))
                 {
                     DisplayAlert(App.pTitle, "Please enter valid City.", "Ok");
-                    isTrue = true;
+                    dataerr = true;
                 }
             }
-            if (!isTrue)
+            if (!dataerr)
             {
                 if (string.IsNullOrWhiteSpace(state.Text))
                 {
                     DisplayAlert(App.pTitle, "Please enter valid State.", "Ok");
-                    isTrue = true;
+                    dataerr = true;
                 }
             }
-            if (!isTrue)
+            if (!dataerr)
             {
                 if (string.IsNullOrWhiteSpace(area.Text))
                 {
                     DisplayAlert(App.pTitle, "Please enter valid Area.", "Ok");
-                    isTrue = true;
+                    dataerr = true;
                 }
             }
-            if (!isTrue)
+            if (!dataerr)
             {
                 step1.IsVisible = false;
                 step2.IsVisible = true;

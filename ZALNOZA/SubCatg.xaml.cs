@@ -110,17 +110,17 @@ namespace ZALNOZA
         {
             try
             {
-                List<Tables> BRD;
+                List<Tables> newList;
                 if (!string.IsNullOrWhiteSpace(searchText))
                 {
-                    BRD = _scategory.Where(c => c.SUBCATG.ToUpper().Contains(searchText.ToUpper())).ToList();
+                    newList = _scategory.Where(c => c.SUBCATG.ToUpper().Contains(searchText.ToUpper())).ToList();
                 }
                 else
                 {
-                    BRD = _scategory.ToList();
+                    newList = _scategory.ToList();
                 }
 
-                lstSCatg.ItemsSource = BRD.ToList();
+                lstSCatg.ItemsSource = newList.ToList();
             }
             catch (Exception ex)
             {
@@ -130,8 +130,8 @@ namespace ZALNOZA
 
         async void LstSCatg_ItemTapped(System.Object sender, Xamarin.Forms.ItemTappedEventArgs e)
         {
-            Tables code = e.Item as Tables;
-            await Navigation.PushAsync(new Product(code.CCODE + "`!~" + code.SUBCATG, "I", false));
+            Tables item = e.Item as Tables;
+            await Navigation.PushAsync(new Product(item.CCODE + "`!~" + item.SUBCATG, "I", false));
         }
 
         async void Cart_Clicked(object sender, EventArgs e)

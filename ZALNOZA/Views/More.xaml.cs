@@ -93,8 +93,8 @@ namespace ZALNOZA
         {
             if (isTap) return;
             isTap = true;
-            var temptday = (Tables)e.Item;
-            switch (temptday.CCODE)
+            var menu = (Tables)e.Item;
+            switch (menu.CCODE)
             {
                 case 1:
                     await Navigation.PushModalAsync(new NavigationPage(new About_TC("A")), false);
@@ -115,12 +115,12 @@ namespace ZALNOZA
                         string url = "unid=" + App.pDeviceId;
                         url = url + "&platform=";
                         var appdtl = JsonConvert.DeserializeObject<List<Dictionary<string, object>>>(await httpclient.GetStringAsync("http://203.0.113.10/shop//ShareMsg.aspx?" + url));
-                        string tDocFileName = appdtl[0]["SHAREMSG"].ToString();
-                        tDocFileName = tDocFileName.Replace("\\n", System.Environment.NewLine);
+                        string shareMsg = appdtl[0]["SHAREMSG"].ToString();
+                        shareMsg = shareMsg.Replace("\\n", System.Environment.NewLine);
 
-                        var files = new ShareTextRequest {Uri = tDocFileName, Title = "Share " + App.pAppName, Subject = "Share " + App.pAppName,
-                        Text = tDocFileName};
-                        await Share.RequestAsync(files);
+                        var shareRequest = new ShareTextRequest {Uri = shareMsg, Title = "Share " + App.pAppName, Subject = "Share " + App.pAppName,
+                        Text = shareMsg};
+                        await Share.RequestAsync(shareRequest);
                         DependencyService.Get<IMessage>().ShortAlert("Shared Successfully");
                     }
                     catch (Exception ex)

@@ -67,7 +67,7 @@ namespace ZALNOZA {
                 lblMain.SetBinding(Label.TextProperty, new Binding("PRD_NAME"));
                 stLayout1.Children.Add(lblMain);
 
-                var lblCat = new Label {
+                var lblCode = new Label {
                     FontSize = 14,
                     HorizontalOptions = LayoutOptions.StartAndExpand,
                     VerticalOptions = LayoutOptions.Center,
@@ -77,8 +77,8 @@ namespace ZALNOZA {
                     TextColor = Resource<Color>("BTextColor"),
                     FontFamily = Resource<string>("BoldFont")
                 };
-                lblCat.SetBinding(Label.TextProperty, new Binding("PRD_CODE", stringFormat: "Code: {0}"));
-                stLayout1.Children.Add(lblCat);
+                lblCode.SetBinding(Label.TextProperty, new Binding("PRD_CODE", stringFormat: "Code: {0}"));
+                stLayout1.Children.Add(lblCode);
 
                 stLayout1.Children.Add(CreateCaptionLabel("Category : ", "CATEGORY"));
                 stLayout1.Children.Add(CreateCaptionLabel("Sub Category : ", "SUBCATG"));
