@@ -12,7 +12,7 @@ namespace ZALNOZA
 			{
 				var dataTemplate = new DataTemplate(() =>
 				{
-					Label lblBusName = new Label
+					Label lblName = new Label
 					{
 						Font = Font.SystemFontOfSize(16),
 						FontAttributes = FontAttributes.Bold,
@@ -22,9 +22,9 @@ namespace ZALNOZA
 						TextColor = (Color)Application.Current.Resources["BTextColor"],
 						FontFamily = (string)Application.Current.Resources["BoldFont"]
 					};
-					lblBusName.SetBinding(Label.TextProperty, "PRD_NAME");
+					lblName.SetBinding(Label.TextProperty, "PRD_NAME");
 
-					Label lblOrder = new Label
+					Label lblCode = new Label
 					{
 						Font = Font.SystemFontOfSize(14),
 						HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -35,10 +35,10 @@ namespace ZALNOZA
 						TextColor = (Color)Application.Current.Resources["BTextColor"],
 						FontFamily = (string)Application.Current.Resources["BoldFont"]
 					};
-					lblOrder.SetBinding(Label.TextProperty, new Binding("PRD_CODE", stringFormat: "Code: {0}"));
+					lblCode.SetBinding(Label.TextProperty, new Binding("PRD_CODE", stringFormat: "Code: {0}"));
 
 
-					Label lblAmt = new Label
+					Label lblRate = new Label
 					{
 						Font = Font.SystemFontOfSize(14),
 						HorizontalOptions = LayoutOptions.StartAndExpand,
@@ -49,8 +49,8 @@ namespace ZALNOZA
 						TextColor = (Color)Application.Current.Resources["BTextColor"],
 						FontFamily = (string)Application.Current.Resources["NormalFont"]
 					};
-					lblAmt.SetBinding(Label.TextProperty,new Binding("RATE",stringFormat: "Rate: {0}",converter:(IValueConverter)Application.Current.Resources["Amount"],converterParameter:"Amt"));
-					lblAmt.SetBinding(Label.IsVisibleProperty,new Binding("RATE",converter:(IValueConverter)Application.Current.Resources["stringNull"],converterParameter:"N"));
+					lblRate.SetBinding(Label.TextProperty,new Binding("RATE",stringFormat: "Rate: {0}",converter:(IValueConverter)Application.Current.Resources["Amount"],converterParameter:"Amt"));
+					lblRate.SetBinding(Label.IsVisibleProperty,new Binding("RATE",converter:(IValueConverter)Application.Current.Resources["stringNull"],converterParameter:"N"));
 
 					Frame frmInStock = new Frame
 					{
@@ -113,9 +113,9 @@ namespace ZALNOZA
 						VerticalOptions=LayoutOptions.CenterAndExpand,
 						Spacing=0
 					};
-					Infostack.Children.Add(lblBusName);
-					Infostack.Children.Add(lblOrder);
-					Infostack.Children.Add(lblAmt);
+					Infostack.Children.Add(lblName);
+					Infostack.Children.Add(lblCode);
+					Infostack.Children.Add(lblRate);
 					Infostack.Children.Add(frmInStock);
 					outerStackLayout.Children.Add(Infostack);
 

@@ -59,35 +59,35 @@ namespace ZALNOZA
 				queryString = queryString + "&type=M";
 				queryString = queryString + "&cnd=" + Uri.EscapeDataString(searchText.Text);
 				string servicesJson = await httpClient.GetStringAsync("http://203.0.113.10/JM//Miscsearch.aspx?" + queryString);
-				List<ProductDet> oFID = JsonConvert.DeserializeObject <List<ProductDet>>(servicesJson);
-				if (oFID.LongCount () != 0) {
+				List<ProductDet> results = JsonConvert.DeserializeObject <List<ProductDet>>(servicesJson);
+				if (results.LongCount () != 0) {
 					List<ProductDetGrp> pdetGroup = new List<ProductDetGrp>();
-					List<ProductDet> pFile = oFID.Where (c => c.SEARCHORD==1).ToList<ProductDet>();
-					if (pFile.Count != 0) {
-						ProductDetGrp pfGrp = new ProductDetGrp ();
-						pfGrp.Heading = "Category";
-						foreach(ProductDet itm in pFile){
-							pfGrp.Add (itm);
+					List<ProductDet> catgList = results.Where (c => c.SEARCHORD==1).ToList<ProductDet>();
+					if (catgList.Count != 0) {
+						ProductDetGrp catgGrp = new ProductDetGrp ();
+						catgGrp.Heading = "Category";
+						foreach(ProductDet itm in catgList){
+							catgGrp.Add (itm);
 						}
-						pdetGroup.Add (pfGrp);
+						pdetGroup.Add (catgGrp);
 					}
-					List<ProductDet> alFID = oFID.Where (c => c.SEARCHORD == 2).ToList<ProductDet> ();
-					if (alFID.Count != 0) {
-						ProductDetGrp alGrp = new ProductDetGrp ();
-						alGrp.Heading = "Sub Category";
-						foreach(ProductDet itm in alFID){
-							alGrp.Add (itm);
+					List<ProductDet> subCatgList = results.Where (c => c.SEARCHORD == 2).ToList<ProductDet> ();
+					if (subCatgList.Count != 0) {
+						ProductDetGrp subCatgGrp = new ProductDetGrp ();
+						subCatgGrp.Heading = "Sub Category";
+						foreach(ProductDet itm in subCatgList){
+							subCatgGrp.Add (itm);
 						}
-						pdetGroup.Add (alGrp);
+						pdetGroup.Add (subCatgGrp);
 					}
-					var poFID = oFID.Where (c => c.SEARCHORD == 3).ToList<ProductDet> ();
-					if (poFID.Count != 0) {
-						ProductDetGrp poGrp = new ProductDetGrp ();
-						poGrp.Heading = "Products";
-						foreach(ProductDet itm in poFID){
-							poGrp.Add (itm);
+					var prdList = results.Where (c => c.SEARCHORD == 3).ToList<ProductDet> ();
+					if (prdList.Count != 0) {
+						ProductDetGrp prdGrp = new ProductDetGrp ();
+						prdGrp.Heading = "Products";
+						foreach(ProductDet itm in prdList){
+							prdGrp.Add (itm);
 						}
-						pdetGroup.Add (poGrp);
+						pdetGroup.Add (prdGrp);
 					}
 					lstProduct.ItemsSource = pdetGroup;
 					lstProduct.IsVisible = true;
@@ -118,16 +118,16 @@ namespace ZALNOZA
 			if(isTap)
 				return;
 			isTap = true;
-			var photo = e.Item as ProductDet;
-			switch (photo.SEARCHORD) {
+			var item = e.Item as ProductDet;
+			switch (item.SEARCHORD) {
 			case 1:
-				await Navigation.PushModalAsync (new NavigationPage (new SubCatg(photo.CCODE + "`!~" + photo.NAME,true)), false);
+				await Navigation.PushModalAsync (new NavigationPage (new SubCatg(item.CCODE + "`!~" + item.NAME,true)), false);
 				break;
 			case 2:
-				await Navigation.PushModalAsync (new NavigationPage (new Product(photo.CCODE + "`!~" + photo.NAME, "I" ,true)), false);
+				await Navigation.PushModalAsync (new NavigationPage (new Product(item.CCODE + "`!~" + item.NAME, "I" ,true)), false);
 				break;
 			case 3:
-				await Navigation.PushModalAsync(new NavigationPage(new PDetail(photo.PRD_CODE, photo.PRD_NAME,0,searchText.Text, true)), false);
+				await Navigation.PushModalAsync(new NavigationPage(new PDetail(item.PRD_CODE, item.PRD_NAME,0,searchText.Text, true)), false);
 				break;
 			}
 			isTap = false;
